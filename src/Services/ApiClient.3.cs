@@ -2,9 +2,6 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using IxneNia.Models.Estimates;
-using IxneNia.Models.Shared;
-using IxneNia.Models.WorkItems;
-using IxneNia.Storage;
 
 namespace IxneNia.Services;
 

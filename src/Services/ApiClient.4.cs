@@ -1,10 +1,6 @@
 using IxneNia.Models;
-using IxneNia.Models.Catalog;
-using IxneNia.Models.Companys;
 using IxneNia.Models.Datebase;
-using IxneNia.Models.Dictionaries;
 using IxneNia.Models.Estimates;
-using IxneNia.Models.Extract;
 using IxneNia.Models.Support;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,5 @@
 using IxneNia.Models.Api;
 using IxneNia.Models.Notifications;
-using IxneNia.Models.Users;
-using IxneNia.Models.Constructions;
-using IxneNia.Models.Constructions.Estimates;
-using IxneNia.Models.Expenses;
-using IxneNia.Models.Tasks;
 using IxneNia.Models.Documents;
 using IxneNia.Models.Clients;
 using System;

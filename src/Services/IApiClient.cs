@@ -5,7 +5,6 @@ using IxneNia.Models.Clients;
 using IxneNia.Models.Datebase;
 using IxneNia.Models.Documents;
 using IxneNia.Models.Estimates;
-using IxneNia.Models.Fences;
 using IxneNia.Models.History;
 using IxneNia.Models.Notifications;
 using IxneNia.Models.Objects;

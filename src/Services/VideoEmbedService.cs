@@ -103,12 +103,6 @@ namespace IxneNia.Services
             }
 
             var segments = uri.AbsolutePath.Trim('/').Split('/', StringSplitOptions.RemoveEmptyEntries);
-            // Обычная ссылка: /video/id/
-            if (segments.Length >= 2 && segments[0] == "video")
-            {
-                return new VideoEmbedInfo(VideoProvider.Rutube, originalUrl, $"https://rutube.ru/play/embed/{segments[1]}");
-            }
-
             // Готовая ссылка плеера: /play/embed/id
             if (segments.Length >= 3 && segments[0] == "play" && segments[1] == "embed")
             {
@@ -128,6 +122,12 @@ namespace IxneNia.Services
                 }
 
                 return new VideoEmbedInfo(VideoProvider.Rutube, originalUrl, embedUrl);
+            }
+
+            // Обычная ссылка: /video/id/
+            if (segments.Length >= 2 && segments[0] == "video")
+            {
+                return new VideoEmbedInfo(VideoProvider.Rutube, originalUrl, $"https://rutube.ru/play/embed/{segments[1]}");
             }
 
             return null!;

@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using IxneNia.Models.Counterparties;
 
 namespace IxneNia.Models.Accounting
 {

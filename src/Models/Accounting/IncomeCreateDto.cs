@@ -1,6 +1,5 @@
 using System.Text.Json.Serialization;
 using IxneNia.Converters;
-using IxneNia.Models.Counterparties;
 
 namespace IxneNia.Models.Accounting
 {

@@ -48,25 +48,3 @@ public class ShapeTemplate
     public bool IsLinear { get; set; }
     public double Opacity { get; set; } = 1.0;
 }
-
-/// <summary>
-/// Shape kinds used by DiagramItem and ShapeTemplate; ShapeType is a separate enum with Arc and
-/// without Circle.
-/// </summary>
-public enum ShapeKind
-{
-    Rectangle,
-    Circle,
-    Ellipse,
-    Triangle,
-    Line
-}
-
-public enum ShapeType
-{
-    Rectangle, // Прямоугольник или квадрат
-    Ellipse,   // Овал или круг
-    Line,      // Прямая линия
-    Arc,       // Дуга
-    Triangle   // Треугольник
-}
