@@ -23,6 +23,7 @@ public static class StubServer
         BillingApi.Map(api, store);
         ClientsApi.Map(api, store);
         EstimatesApi.Map(api, store);
+        TemplatesApi.Map(api, store);
         HistoryApi.Map(api, store);
         AccountingApi.Map(api, store);
         FundRequestsApi.Map(api, store);
