@@ -22,6 +22,76 @@ public partial class ApiClient : IApiClient, IDisposable
     /// </summary>
     public async Task<Estimate> UpdateEstimateAsync(Guid companyId, Guid estimateId, Estimate estimate)
     {
+        var dtoDict = BuildEstimateDto(companyId, estimate);
+
+        var jsonContent = new StringContent(
+            JsonSerializer.Serialize(dtoDict, JsonOptions), Encoding.UTF8, "application/json");
+
+        var url = $"/api/v1/estimates/{estimateId}/?company_id={companyId}";
+
+        var response = await _httpClient.PutAsync(url, jsonContent);
+        var responseText = await response.Content.ReadAsStringAsync();
+
+        if (response.IsSuccessStatusCode)
+        {
+            Estimate? updatedEstimate;
+            try
+            {
+                // A successful status with a body that is not a valid estimate is not treated as
+                // failure; the caller's own object is returned instead. A JSON "null" body yields
+                // null here and then skips the patching below.
+                updatedEstimate = JsonSerializer.Deserialize<Estimate>(responseText, JsonOptions);
+            }
+            catch (JsonException)
+            {
+                // This mutates and returns the caller's instance rather than a copy, so the caller
+                // sees Id overwritten with estimateId.
+                updatedEstimate = estimate;
+                updatedEstimate.Id = estimateId;
+            }
+
+            // The parsed response is patched only when it is a new object: on a JSON failure the
+            // local estimate is returned with the requested id, and its ConstructionObjectId is
+            // already the caller's value.
+            if (updatedEstimate != null && !ReferenceEquals(updatedEstimate, estimate))
+            {
+                // Copy construction_object from raw JSON
+                using var doc = JsonDocument.Parse(responseText);
+                var root = doc.RootElement;
+                // The server may send construction_object as a plain id string or as a nested
+                // object with an "id" field; both shapes are accepted, and anything else leaves
+                // the deserialized value as is.
+                if (root.TryGetProperty("construction_object", out var objProp))
+                {
+                    if (objProp.ValueKind == JsonValueKind.String)
+                    {
+                        if (Guid.TryParse(objProp.GetString(), out var parsedObjId))
+                            updatedEstimate.ConstructionObjectId = parsedObjId;
+                    }
+                    else if (objProp.ValueKind == JsonValueKind.Object
+                             && objProp.TryGetProperty("id", out var objIdProp)
+                             && Guid.TryParse(objIdProp.GetString(), out var objGuidFromObj))
+                    {
+                        updatedEstimate.ConstructionObjectId = objGuidFromObj;
+                    }
+                }
+                // If API didn't return construction_object, keep what we had locally
+                if (updatedEstimate.ConstructionObjectId == Guid.Empty && estimate.ConstructionObjectId != Guid.Empty)
+                {
+                    updatedEstimate.ConstructionObjectId = estimate.ConstructionObjectId;
+                }
+            }
+            return updatedEstimate!;
+        }
+
+        throw new HttpRequestException($"API request failed: {response.StatusCode} - {responseText}");
+    }
+
+    /// <summary>
+    /// The estimate body that the create and update calls send.
+    /// </summary>
+    private static Dictionary<string, object> BuildEstimateDto(Guid companyId, Estimate estimate)
+    {
         // Each local status maps to the API status code. A status missing from this map is sent as
         // "draft" by the GetValueOrDefault below, so a new enum member must be added here to
         // survive a save.
@@ -102,67 +172,7 @@ public partial class ApiClient : IApiClient, IDisposable
         if (estimate.ConstructionObjectId != Guid.Empty)
             dtoDict["construction_object"] = estimate.ConstructionObjectId;
 
-        var jsonContent = new StringContent(
-            JsonSerializer.Serialize(dtoDict, JsonOptions), Encoding.UTF8, "application/json");
-
-        var url = $"/api/v1/estimates/{estimateId}/?company_id={companyId}";
-
-        var response = await _httpClient.PutAsync(url, jsonContent);
-        var responseText = await response.Content.ReadAsStringAsync();
-
-        if (response.IsSuccessStatusCode)
-        {
-            Estimate? updatedEstimate;
-            try
-            {
-                // A successful status with a body that is not a valid estimate is not treated as
-                // failure; the caller's own object is returned instead. A JSON "null" body yields
-                // null here and then skips the patching below.
-                updatedEstimate = JsonSerializer.Deserialize<Estimate>(responseText, JsonOptions);
-            }
-            catch (JsonException)
-            {
-                // This mutates and returns the caller's instance rather than a copy, so the caller
-                // sees Id overwritten with estimateId.
-                updatedEstimate = estimate;
-                updatedEstimate.Id = estimateId;
-            }
-
-            // The parsed response is patched only when it is a new object: on a JSON failure the
-            // local estimate is returned with the requested id, and its ConstructionObjectId is
-            // already the caller's value.
-            if (updatedEstimate != null && !ReferenceEquals(updatedEstimate, estimate))
-            {
-                // Copy construction_object from raw JSON
-                using var doc = JsonDocument.Parse(responseText);
-                var root = doc.RootElement;
-                // The server may send construction_object as a plain id string or as a nested
-                // object with an "id" field; both shapes are accepted, and anything else leaves
-                // the deserialized value as is.
-                if (root.TryGetProperty("construction_object", out var objProp))
-                {
-                    if (objProp.ValueKind == JsonValueKind.String)
-                    {
-                        if (Guid.TryParse(objProp.GetString(), out var parsedObjId))
-                            updatedEstimate.ConstructionObjectId = parsedObjId;
-                    }
-                    else if (objProp.ValueKind == JsonValueKind.Object
-                             && objProp.TryGetProperty("id", out var objIdProp)
-                             && Guid.TryParse(objIdProp.GetString(), out var objGuidFromObj))
-                    {
-                        updatedEstimate.ConstructionObjectId = objGuidFromObj;
-                    }
-                }
-                // If API didn't return construction_object, keep what we had locally
-                if (updatedEstimate.ConstructionObjectId == Guid.Empty && estimate.ConstructionObjectId != Guid.Empty)
-                {
-                    updatedEstimate.ConstructionObjectId = estimate.ConstructionObjectId;
-                }
-            }
-            return updatedEstimate!;
-        }
-
-        throw new HttpRequestException($"API request failed: {response.StatusCode} - {responseText}");
+        return dtoDict;
     }
 
     public async Task DeleteEstimateAsync(Guid companyId, Guid estimateId)

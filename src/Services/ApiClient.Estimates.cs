@@ -11,7 +11,7 @@ public partial class ApiClient
         => GetEstimatesAsync(companyId, null, status);
 
     public Task<Estimate?> CreateEstimateAsync(Guid companyId, Estimate estimate)
-        => PostAsync<Estimate>($"estimates/?company_id={companyId}", EstimateBody(companyId, estimate));
+        => PostAsync<Estimate>($"estimates/?company_id={companyId}", BuildEstimateDto(companyId, estimate));
 
     public Task<EstimateCalculationResponse?> CreateEstimateFromCalculatorAsync(Guid companyId, EstimateCalculationRequest request)
         => PostAsync<EstimateCalculationResponse>($"estimates/calculate/?company_id={companyId}", request);
@@ -35,60 +35,6 @@ public partial class ApiClient
     public async Task<List<EstimateComment>> GetEstimateCommentsAsync(Guid companyId, Guid estimateId)
         => DeserializeListOrPaginated<EstimateComment>(
             await GetAsync<string>($"estimates/{estimateId}/comments/?company_id={companyId}"), JsonOptions);
-
-    /// <summary>
-    /// The body UpdateEstimateAsync sends; JsonOptions writes the status as the server's code.
-    /// </summary>
-    private static Dictionary<string, object?> EstimateBody(Guid companyId, Estimate estimate)
-    {
-        var body = new Dictionary<string, object?>
-        {
-            ["company"] = companyId,
-            ["title"] = estimate.Title,
-            ["status"] = estimate.Status,
-            ["estimate_markup_percent"] = estimate.EstimateMarkupPercent,
-            ["unforeseen_expenses_percent"] = estimate.UnforeseenExpensesPercent,
-            ["unforeseen_expenses_amount"] = estimate.UnforeseenExpensesAmount,
-            ["discount_percent"] = estimate.DiscountPercent,
-            ["discount_amount"] = estimate.DiscountAmount,
-            ["has_pending_changes"] = estimate.HasPendingChanges,
-            ["items"] = estimate.Items?.Select(i => EstimateItemBody(i, true)).ToList(),
-            ["accounting_items_snapshot"] = estimate.AccountingItemsSnapshot?.Select(i => EstimateItemBody(i, false)).ToList()
-        };
-        if (estimate.ConstructionObjectId != Guid.Empty)
-            body["construction_object"] = estimate.ConstructionObjectId;
-        return body;
-    }
-
-    /// <summary>
-    /// Snapshot lines carry no change tracking and send work_item only when set.
-    /// </summary>
-    private static Dictionary<string, object?> EstimateItemBody(EstimateItem item, bool tracked)
-    {
-        var body = new Dictionary<string, object?>
-        {
-            ["name"] = item.Name,
-            ["unit"] = item.Unit,
-            ["quantity"] = item.Quantity,
-            ["price"] = item.Price,
-            ["markup_percent"] = item.MarkupPercent,
-            ["group_name"] = item.GroupName ?? "Без группы",
-            ["category_name"] = item.CategoryName ?? "Без вида работ",
-            ["resource_type"] = item.ResourceType ?? "",
-            ["is_deleted"] = item.IsDeleted
-        };
-        if (tracked)
-        {
-            body["work_item"] = item.WorkItemId;
-            body["change_state"] = item.ChangeState.ToString().ToLower();
-            body["changed_fields"] = item.ChangedFields ?? new Dictionary<string, object?>();
-        }
-        else if (item.WorkItemId.HasValue)
-            body["work_item"] = item.WorkItemId;
-        if (item.Id != Guid.Empty)
-            body["id"] = item.Id;
-        return body;
-    }
 
     #endregion
 

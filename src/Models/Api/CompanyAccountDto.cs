@@ -1,21 +1,10 @@
-using System.Text.Json.Serialization;
+using IxneNia.Models.Accounting;
 
 namespace IxneNia.Models.Api;
 
 /// <summary>
-/// Company account as the accounts settings list shows it.
+/// Company account as the accounts settings list shows it: the same record as Account.
 /// </summary>
-public class CompanyAccountDto
+public class CompanyAccountDto : Account
 {
-    [JsonPropertyName("id")]
-    public Guid Id { get; set; }
-
-    [JsonPropertyName("name")]
-    public string Name { get; set; } = "";
-
-    [JsonPropertyName("details")]
-    public string Details { get; set; } = "";
-
-    [JsonPropertyName("current_balance")]
-    public decimal CurrentBalance { get; set; }
 }
