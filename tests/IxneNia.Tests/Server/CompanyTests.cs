@@ -35,13 +35,14 @@ public class CompanyTests(ServerFixture f)
     public async Task Storage_counts_the_company_files_against_the_base_limit()
     {
         var (api, co) = await f.NewCompanyAsync();
-        f.Store.SaveFile(co.ToString(), "smeta.pdf", new byte[300], "estimates");
-        f.Store.SaveFile(co.ToString(), "act.pdf", new byte[100], "estimates");
-        f.Store.SaveFile(co.ToString(), "foto.jpg", new byte[200], "tasks");
+        await api.CreateSupportTicketAsync(co, "Смета и акт", null,
+            [SupportTests.TempFile("smeta.txt", new string('с', 150)), SupportTests.TempFile("act.txt", new string('a', 100))]);
+        var task = await api.CreateTaskAsync(co, new TaskCreateDto { TaskType = "office", Title = "Фото" });
+        await api.UploadTaskFileAsync(co, task!.Id, SupportTests.TempFile("foto.txt", new string('f', 200)));
 
         var s = await api.GetCompanyStorageAsync(co);
         Assert.Equal((600L, 1073741824L, 1073741824L - 600, 3, true), (s!.UsedBytes, s.LimitBytes, s.AvailableBytes, s.FilesCount, s.CanUpload));
-        Assert.Equal([("estimates", 400L, 2), ("tasks", 200L, 1)], s.ByModule.Select(m => (m.Module, m.UsedBytes, m.FilesCount)));
+        Assert.Equal([("support", 400L, 2), ("tasks", 200L, 1)], s.ByModule.Select(m => (m.Module, m.UsedBytes, m.FilesCount)));
     }
 
     [Fact]

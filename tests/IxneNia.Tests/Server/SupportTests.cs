@@ -1,4 +1,4 @@
-using System.Text.Json.Nodes;
+using IxneNia.Models.Api;
 using IxneNia.Services;
 
 namespace IxneNia.Tests.Server;
@@ -6,14 +6,12 @@ namespace IxneNia.Tests.Server;
 [Collection("server")]
 public class SupportTests(ServerFixture f)
 {
-    /// <summary>A new user (password "pass123"), signed in, in a company of its own.</summary>
+    /// <summary>A new user (password "pass123"), registered through the client, signed in, in a company of its own.</summary>
     internal static async Task<(ApiClient Api, Guid CompanyId, string UserId)> NewUserAsync(ServerFixture f)
     {
-        var login = $"u{Guid.NewGuid():N}@example.com";
-        var user = f.Store.Insert("users", new JsonObject
-            { ["login"] = login, ["email"] = login, ["password"] = "pass123", ["first_name"] = "Олег", ["is_active"] = true, ["email_verified"] = true });
-        var (api, co) = await f.NewCompanyAsync(login, "pass123");
-        return (api, co, user["id"]!.ToString());
+        var (api, _) = await AuthTests.NewUserAsync(f);
+        var company = await api.CreateCompanyAsync(new CompanyDto { Name = "Компания пользователя" });
+        return (api, company!.Id, (await api.GetMeAsync())!.Id.ToString());
     }
 
     internal static string TempFile(string name, string text)
