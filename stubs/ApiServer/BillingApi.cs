@@ -1,3 +1,4 @@
+// Part of the stand-in of the service's REST API (see Program.cs); state lives in memory.
 namespace ApiServer;
 
 public static class BillingApi

@@ -1,3 +1,4 @@
+// Part of the stand-in of the service's REST API (see Program.cs); state lives in memory.
 namespace ApiServer;
 
 /// <summary>Where a CRUD resource takes its company from: none, the {companyId} route value, or ?company_id= (or the body's company_id/company on create).</summary>
