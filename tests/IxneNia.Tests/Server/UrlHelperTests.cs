@@ -41,4 +41,17 @@ public class UrlHelperTests(ServerFixture f)
         await Assert.ThrowsAsync<HttpRequestException>(() => api.PostAsync<Client>($"clients/?company_id={co}", new { }));
         await Assert.ThrowsAsync<PermissionDeniedException>(async () => await (await f.SignInAsync()).DeleteAsync($"clients/{made.Id}/?company_id={co}"));
     }
+
+    [Fact]
+    public async Task Every_request_goes_through_the_logging_handler()
+    {
+        var lines = new List<string>();
+        using var api = new ApiClient(f.BaseUrl, lines.Add);
+        await api.LoginAsync(ServerFixture.OwnerLogin, "wrong");
+        await Assert.ThrowsAsync<HttpRequestException>(() => api.GetCompaniesAsync());
+
+        Assert.Collection(lines,
+            l => Assert.StartsWith($"[HTTP] 401 POST {f.BaseUrl}/api/v1/auth/login/", l),
+            l => Assert.StartsWith($"[HTTP] 401 GET {f.BaseUrl}/api/v1/companies/", l));
+    }
 }
