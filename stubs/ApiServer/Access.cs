@@ -67,12 +67,12 @@ public static class Res
         return string.IsNullOrWhiteSpace(text) ? new JsonObject() : JsonNode.Parse(text) as JsonObject ?? new JsonObject();
     }
 
-    /// <summary>A bare array, or a page {"count","next","previous","results"} when limit/offset is in the query.</summary>
-    public static IResult List(HttpContext ctx, IEnumerable<JsonNode?> items)
+    /// <summary>A bare array, or a page {"count","next","previous","results"} when asked or when limit/offset is in the query.</summary>
+    public static IResult List(HttpContext ctx, IEnumerable<JsonNode?> items, bool paged = false)
     {
         var all = items.ToArray();
         var q = ctx.Request.Query;
-        if (!q.ContainsKey("limit") && !q.ContainsKey("offset")) return Results.Json(new JsonArray(all));
+        if (!paged && !q.ContainsKey("limit") && !q.ContainsKey("offset")) return Results.Json(new JsonArray(all));
         int.TryParse(q["offset"], out var off);
         off = Math.Clamp(off, 0, all.Length);
         if (!int.TryParse(q["limit"], out var lim) || lim <= 0) lim = all.Length;

@@ -45,9 +45,10 @@ public static class EstimatesApi
                 return Save(c, before, e, action);
             });
 
+        // The company-wide list answers as a page, a site's list as a bare array: the client reads both shapes.
         api.MapGet("estimates/", (HttpContext c) => Res.List(c, store.Where(Col, e => e["company"].Str() == Q(c, "company_id")
                 && (Q(c, "construction_object_id") is not { } s || e["construction_object"].Str() == s) && (Q(c, "status") is not { } st || e["status"].Str() == st))
-            .Select(e => (JsonNode?)Out(store, e))));
+            .Select(e => (JsonNode?)Out(store, e)), paged: Q(c, "construction_object_id") == null));
         api.MapPost("estimates/", async (HttpContext c) =>
         {
             var b = await Res.Body(c);

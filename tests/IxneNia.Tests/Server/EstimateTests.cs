@@ -40,7 +40,7 @@ public class EstimateTests(ServerFixture f)
     }
 
     [Fact]
-    public async Task Lists_filter_by_site_and_status()
+    public async Task Lists_filter_by_site_and_status_from_bare_and_paged_answers()
     {
         var (api, co, site, e) = await EstimateSetup.NewAsync(f);
         var client = (await api.GetConstructionObjectAsync(co, site))!.ClientId;
@@ -49,7 +49,7 @@ public class EstimateTests(ServerFixture f)
         old.Status = EstimateStatus.НеАктуальная;
         await api.CreateEstimateAsync(co, old);
 
-        var bySite = Assert.Single(await api.GetEstimatesAsync(co, site));
+        var bySite = Assert.Single(await api.GetEstimatesAsync(co, site)); // a site's list comes bare, the company's paged
         Assert.Equal((e.Id, 2, 5200m), (bySite.Id, bySite.Items.Count, bySite.TotalCostValue));
         Assert.Equal("Старая", Assert.Single(await api.GetGlobalEstimatesAsync(co, "archived")).Title);
         Assert.Equal(2, (await api.GetGlobalEstimatesAsync(co)).Count);
