@@ -9,14 +9,14 @@ public partial class ApiClient
     public Task<GlobalSummaryDto?> GetGlobalSummaryAsync(int days = 30)
         => GetAsync<GlobalSummaryDto>($"admin/summary/?days={days}");
 
-    public async Task<List<CompanyAnalyticDto>> GetCompaniesAnalyticsAsync()
-        => DeserializeListOrPaginated<CompanyAnalyticDto>(await GetAsync<string>("admin/companies/"), JsonOptions);
+    public Task<List<CompanyAnalyticDto>> GetCompaniesAnalyticsAsync()
+        => GetListAsync<CompanyAnalyticDto>("admin/companies/");
 
     public async Task<List<AdminSupportTicketDto>?> GetGlobalTicketsAsync()
-        => DeserializeListOrPaginated<AdminSupportTicketDto>(await GetAsync<string>("admin/tickets/"), JsonOptions);
+        => await GetListAsync<AdminSupportTicketDto>("admin/tickets/");
 
     public async Task<List<AdminSupportMessageDto>?> GetTicketMessagesAsync(Guid ticketId)
-        => DeserializeListOrPaginated<AdminSupportMessageDto>(await GetAsync<string>($"admin/tickets/{ticketId}/messages/"), JsonOptions);
+        => await GetListAsync<AdminSupportMessageDto>($"admin/tickets/{ticketId}/messages/");
 
     public Task<AdminSupportMessageDto?> ReplyToTicketAsync(Guid ticketId, string text, IEnumerable<string>? filePaths = null)
         => PostFormAsync<AdminSupportMessageDto>($"admin/tickets/{ticketId}/reply/",
@@ -29,10 +29,10 @@ public partial class ApiClient
         => (await PostAsync<AdminSupportTicketDto>($"admin/tickets/{ticketId}/toggle_status/", null))?.IsClosed ?? false;
 
     public async Task<List<AdminSystemErrorDto>?> GetSystemErrorsAsync()
-        => DeserializeListOrPaginated<AdminSystemErrorDto>(await GetAsync<string>("admin/errors/"), JsonOptions);
+        => await GetListAsync<AdminSystemErrorDto>("admin/errors/");
 
     public async Task<List<AdminUserDto>?> GetAdminUsersAsync()
-        => DeserializeListOrPaginated<AdminUserDto>(await GetAsync<string>("admin/users/"), JsonOptions);
+        => await GetListAsync<AdminUserDto>("admin/users/");
 
     public Task<AdminResetPasswordResponseDto?> ResetUserPasswordAsync(string userId)
         => PostAsync<AdminResetPasswordResponseDto>($"admin/users/{Uri.EscapeDataString(userId)}/reset_password/", null);

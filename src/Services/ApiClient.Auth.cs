@@ -44,8 +44,8 @@ public partial class ApiClient
     public async Task<UserDto?> UpdateMeAsync(string? firstName = null, string? lastName = null, string? phone = null)
         => (await PatchAsync<UserMeResponse>("users/me/", new { first_name = firstName, last_name = lastName, phone }))?.User;
 
-    public async Task<List<PermissionDto>> GetPermissionsAsync()
-        => DeserializeListOrPaginated<PermissionDto>(await GetAsync<string>("permissions/"), JsonOptions);
+    public Task<List<PermissionDto>> GetPermissionsAsync()
+        => GetListAsync<PermissionDto>("permissions/");
 
     /// <summary>
     /// POST of a sign-in call: a 400/401 answer {"success":false,"error":...} comes back as the
@@ -74,8 +74,8 @@ public partial class ApiClient
 
     #region Companies and members
 
-    public async Task<List<CompanyDto>> GetCompaniesAsync()
-        => DeserializeListOrPaginated<CompanyDto>(await GetAsync<string>("companies/"), JsonOptions);
+    public Task<List<CompanyDto>> GetCompaniesAsync()
+        => GetListAsync<CompanyDto>("companies/");
 
     public Task<CompanyDto?> GetCompanyAsync(Guid companyId)
         => GetAsync<CompanyDto>($"companies/{companyId}/");
@@ -95,11 +95,11 @@ public partial class ApiClient
     public Task<CreateStorageAddonPaymentResult?> CreateStorageAddonPaymentAsync(Guid companyId, string packageCode)
         => PostAsync<CreateStorageAddonPaymentResult>($"companies/{companyId}/storage/addon-payment/", new { package_code = packageCode });
 
-    public async Task<List<CompanyMemberDto>> GetCompanyMembersAsync(Guid companyId)
-        => DeserializeListOrPaginated<CompanyMemberDto>(await GetAsync<string>($"companies/{companyId}/members/"), JsonOptions);
+    public Task<List<CompanyMemberDto>> GetCompanyMembersAsync(Guid companyId)
+        => GetListAsync<CompanyMemberDto>($"companies/{companyId}/members/");
 
-    public async Task<List<RoleDto>> GetCompanyRolesAsync(Guid companyId)
-        => DeserializeListOrPaginated<RoleDto>(await GetAsync<string>($"companies/{companyId}/roles/"), JsonOptions);
+    public Task<List<RoleDto>> GetCompanyRolesAsync(Guid companyId)
+        => GetListAsync<RoleDto>($"companies/{companyId}/roles/");
 
     public async Task<PagedResponse<AuditLogEntry>> GetAuditLogsAsync(AuditLogQuery query)
         => await GetAsync<PagedResponse<AuditLogEntry>>(AddQuery("audit-logs/",
@@ -107,8 +107,8 @@ public partial class ApiClient
             ("user_id", query.UserId), ("date_from", query.DateFrom), ("date_to", query.DateTo),
             ("offset", query.Offset), ("limit", query.Limit))) ?? new();
 
-    public async Task<List<AuditSectionOption>> GetAuditSectionsAsync(Guid companyId)
-        => DeserializeListOrPaginated<AuditSectionOption>(await GetAsync<string>($"companies/{companyId}/audit-sections/"), JsonOptions);
+    public Task<List<AuditSectionOption>> GetAuditSectionsAsync(Guid companyId)
+        => GetListAsync<AuditSectionOption>($"companies/{companyId}/audit-sections/");
 
     public Task<CompanyMemberDto?> SetMemberRoleAsync(Guid companyId, Guid memberId, Guid roleId)
         => PostAsync<CompanyMemberDto>($"companies/{companyId}/members/{memberId}/set_role/", new { role = roleId });
@@ -130,9 +130,8 @@ public partial class ApiClient
 
     #region Subscriptions
 
-    public async Task<List<SubscriptionPlanDto>> GetSubscriptionPlansAsync(Guid? companyId = null)
-        => DeserializeListOrPaginated<SubscriptionPlanDto>(
-            await GetAsync<string>(AddQuery("subscriptions/plans/", ("company_id", companyId ?? _currentCompanyId))), JsonOptions);
+    public Task<List<SubscriptionPlanDto>> GetSubscriptionPlansAsync(Guid? companyId = null)
+        => GetListAsync<SubscriptionPlanDto>(AddQuery("subscriptions/plans/", ("company_id", companyId ?? _currentCompanyId)));
 
     public Task<SubscriptionStatusResponse?> GetSubscriptionStatusAsync(Guid? companyId = null)
         => GetAsync<SubscriptionStatusResponse>(AddQuery("subscriptions/status/", ("company_id", companyId ?? _currentCompanyId)));
@@ -141,8 +140,7 @@ public partial class ApiClient
         => PostAsync<CreateSubscriptionResult>("subscriptions/", new { plan_id = planId, company_id = companyId });
 
     public async Task<List<SubscriptionDetailsDto>?> GetSubscriptionsAsync()
-        => DeserializeListOrPaginated<SubscriptionDetailsDto>(
-            await GetAsync<string>(AddQuery("subscriptions/", ("company_id", _currentCompanyId))), JsonOptions);
+        => await GetListAsync<SubscriptionDetailsDto>(AddQuery("subscriptions/", ("company_id", _currentCompanyId)));
 
     public Task<CancelSubscriptionResult?> CancelSubscriptionAsync(Guid subscriptionId)
         => PostAsync<CancelSubscriptionResult>($"subscriptions/{subscriptionId}/cancel/", null);

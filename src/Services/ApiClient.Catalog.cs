@@ -12,7 +12,7 @@ public partial class ApiClient
     #region Price Database
 
     public async Task<List<DatabaseGroup>?> GetDatabaseGroupsAsync(Guid companyId)
-        => DeserializeListOrPaginated<DatabaseGroup>(await GetAsync<string>($"companies/{companyId}/database-groups/"), JsonOptions);
+        => await GetListAsync<DatabaseGroup>($"companies/{companyId}/database-groups/");
 
     public Task<DatabaseGroup?> CreateDatabaseGroupAsync(Guid companyId, string groupName)
         => PostAsync<DatabaseGroup>($"companies/{companyId}/database-groups/", new { name = groupName });
@@ -21,7 +21,7 @@ public partial class ApiClient
         => DeleteAsync($"companies/{companyId}/database-groups/{groupId}/");
 
     public async Task<List<DatabaseItem>?> GetDatabaseItemsAsync(Guid companyId)
-        => DeserializeListOrPaginated<DatabaseItem>(await GetAsync<string>($"companies/{companyId}/database-items/"), JsonOptions);
+        => await GetListAsync<DatabaseItem>($"companies/{companyId}/database-items/");
 
     public Task<DatabaseItem?> CreateDatabaseItemAsync(Guid companyId, DatabaseItemCreate item)
         => PostAsync<DatabaseItem>($"companies/{companyId}/database-items/", item);
@@ -33,7 +33,7 @@ public partial class ApiClient
         => DeleteAsync($"companies/{companyId}/database-items/{itemId}/");
 
     public async Task<List<string>?> GetCompanyUnitsAsync(Guid companyId)
-        => DeserializeListOrPaginated<string>(await GetAsync<string>($"companies/{companyId}/units/"), JsonOptions);
+        => await GetListAsync<string>($"companies/{companyId}/units/");
 
     /// <summary>
     /// The server answers with the stored unit name as a JSON string.
@@ -45,10 +45,10 @@ public partial class ApiClient
         => DeleteAsync($"companies/{companyId}/units/{Uri.EscapeDataString(unitName)}/");
 
     public async Task<List<UnitOfMeasure>?> GetUnitsOfMeasureAsync(Guid? companyId = null)
-        => DeserializeListOrPaginated<UnitOfMeasure>(await GetAsync<string>(AddQuery("units-of-measure/", ("company_id", companyId ?? _currentCompanyId))), JsonOptions);
+        => await GetListAsync<UnitOfMeasure>(AddQuery("units-of-measure/", ("company_id", companyId ?? _currentCompanyId)));
 
     public async Task<List<ResourceType>?> GetResourceTypesAsync(Guid? companyId = null)
-        => DeserializeListOrPaginated<ResourceType>(await GetAsync<string>(AddQuery("resource-types/", ("company_id", companyId ?? _currentCompanyId))), JsonOptions);
+        => await GetListAsync<ResourceType>(AddQuery("resource-types/", ("company_id", companyId ?? _currentCompanyId)));
 
     public Task<ResourceType?> CreateResourceTypeAsync(Guid companyId, ResourceType resourceType)
         => PostAsync<ResourceType>($"companies/{companyId}/resource-types/", resourceType);
@@ -57,9 +57,8 @@ public partial class ApiClient
 
     #region Document Templates
 
-    public async Task<List<DocumentTemplateCategory>> GetDocumentTemplateCategoriesAsync(Guid companyId, string? source = null)
-        => DeserializeListOrPaginated<DocumentTemplateCategory>(
-            await GetAsync<string>(AddQuery($"companies/{companyId}/document-template-categories/", ("source", source))), JsonOptions);
+    public Task<List<DocumentTemplateCategory>> GetDocumentTemplateCategoriesAsync(Guid companyId, string? source = null)
+        => GetListAsync<DocumentTemplateCategory>(AddQuery($"companies/{companyId}/document-template-categories/", ("source", source)));
 
     public Task<DocumentTemplateCategory?> CreateDocumentTemplateCategoryAsync(Guid companyId, string name, string? description = null)
         => PostAsync<DocumentTemplateCategory>($"companies/{companyId}/document-template-categories/", new { name, description });
@@ -67,9 +66,9 @@ public partial class ApiClient
     public Task DeleteDocumentTemplateCategoryAsync(Guid companyId, Guid categoryId)
         => DeleteAsync($"companies/{companyId}/document-template-categories/{categoryId}/");
 
-    public async Task<List<DocumentTemplate>> GetDocumentTemplatesAsync(Guid companyId, Guid? categoryId = null, string? source = null, string? search = null)
-        => DeserializeListOrPaginated<DocumentTemplate>(await GetAsync<string>(AddQuery($"companies/{companyId}/document-templates/",
-            ("category_id", categoryId), ("source", source), ("search", search))), JsonOptions);
+    public Task<List<DocumentTemplate>> GetDocumentTemplatesAsync(Guid companyId, Guid? categoryId = null, string? source = null, string? search = null)
+        => GetListAsync<DocumentTemplate>(AddQuery($"companies/{companyId}/document-templates/",
+            ("category_id", categoryId), ("source", source), ("search", search)));
 
     public Task<DocumentTemplate?> UploadDocumentTemplateAsync(Guid companyId, string name, string filePath, Guid? categoryId = null, string? description = null, Guid? sourceTemplateId = null)
         => PostFormAsync<DocumentTemplate>($"companies/{companyId}/document-templates/",

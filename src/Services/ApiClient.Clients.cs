@@ -8,9 +8,9 @@ public partial class ApiClient
 {
     #region Clients
 
-    public async Task<List<Client>> GetClientsAsync(Guid companyId, ClientStatus? status = null)
-        => DeserializeListOrPaginated<Client>(await GetAsync<string>(AddQuery($"clients/?company_id={companyId}",
-            ("status", status.HasValue ? ClientStatusJsonConverter.ToCode(status.Value) : null))), JsonOptions);
+    public Task<List<Client>> GetClientsAsync(Guid companyId, ClientStatus? status = null)
+        => GetListAsync<Client>(AddQuery($"clients/?company_id={companyId}",
+            ("status", status.HasValue ? ClientStatusJsonConverter.ToCode(status.Value) : null)));
 
     public Task<Client?> GetClientAsync(Guid companyId, Guid clientId)
         => GetAsync<Client>($"clients/{clientId}/?company_id={companyId}");
@@ -31,9 +31,8 @@ public partial class ApiClient
 
     #region Construction Objects
 
-    public async Task<List<ConstructionObject>> GetConstructionObjectsAsync(Guid companyId, Guid? clientId = null)
-        => DeserializeListOrPaginated<ConstructionObject>(
-            await GetAsync<string>(AddQuery($"construction-objects/?company_id={companyId}", ("client_id", clientId))), JsonOptions);
+    public Task<List<ConstructionObject>> GetConstructionObjectsAsync(Guid companyId, Guid? clientId = null)
+        => GetListAsync<ConstructionObject>(AddQuery($"construction-objects/?company_id={companyId}", ("client_id", clientId)));
 
     public Task<ConstructionObject?> GetConstructionObjectAsync(Guid companyId, Guid objectId)
         => GetAsync<ConstructionObject>($"construction-objects/{objectId}/?company_id={companyId}");

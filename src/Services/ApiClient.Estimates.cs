@@ -32,17 +32,15 @@ public partial class ApiClient
     public Task<PayItemResponse?> UnpayEstimateItemAsync(Guid companyId, Guid estimateId, string itemId, decimal amount)
         => PostAsync<PayItemResponse>($"estimates/{estimateId}/unpay_item/?company_id={companyId}", new { item_id = itemId, amount });
 
-    public async Task<List<EstimateComment>> GetEstimateCommentsAsync(Guid companyId, Guid estimateId)
-        => DeserializeListOrPaginated<EstimateComment>(
-            await GetAsync<string>($"estimates/{estimateId}/comments/?company_id={companyId}"), JsonOptions);
+    public Task<List<EstimateComment>> GetEstimateCommentsAsync(Guid companyId, Guid estimateId)
+        => GetListAsync<EstimateComment>($"estimates/{estimateId}/comments/?company_id={companyId}");
 
     #endregion
 
     #region Estimate Templates
 
-    public async Task<List<EstimateTemplateCategory>> GetEstimateTemplateCategoriesAsync(Guid companyId)
-        => DeserializeListOrPaginated<EstimateTemplateCategory>(
-            await GetAsync<string>($"estimate-template-categories/?company_id={companyId}"), JsonOptions);
+    public Task<List<EstimateTemplateCategory>> GetEstimateTemplateCategoriesAsync(Guid companyId)
+        => GetListAsync<EstimateTemplateCategory>($"estimate-template-categories/?company_id={companyId}");
 
     public Task<EstimateTemplateCategory?> CreateEstimateTemplateCategoryAsync(Guid companyId, string name, string? description = null)
         => PostAsync<EstimateTemplateCategory>($"estimate-template-categories/?company_id={companyId}", new { name, description });
@@ -50,9 +48,8 @@ public partial class ApiClient
     public Task DeleteEstimateTemplateCategoryAsync(Guid companyId, Guid categoryId)
         => DeleteAsync($"estimate-template-categories/{categoryId}/?company_id={companyId}");
 
-    public async Task<List<EstimateTemplate>> GetEstimateTemplatesAsync(Guid companyId, Guid? categoryId = null)
-        => DeserializeListOrPaginated<EstimateTemplate>(
-            await GetAsync<string>(AddQuery($"estimate-templates/?company_id={companyId}", ("category_id", categoryId))), JsonOptions);
+    public Task<List<EstimateTemplate>> GetEstimateTemplatesAsync(Guid companyId, Guid? categoryId = null)
+        => GetListAsync<EstimateTemplate>(AddQuery($"estimate-templates/?company_id={companyId}", ("category_id", categoryId)));
 
     public Task<EstimateTemplate?> GetEstimateTemplateAsync(Guid companyId, Guid templateId)
         => GetAsync<EstimateTemplate>($"estimate-templates/{templateId}/?company_id={companyId}");

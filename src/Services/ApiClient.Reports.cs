@@ -7,7 +7,7 @@ public partial class ApiClient
 {
     /// <summary>Доходность проектов (смет) компании.</summary>
     public async Task<List<ProjectProfitabilityReport>?> GetProjectProfitabilityAsync(Guid companyId)
-        => DeserializeListOrPaginated<ProjectProfitabilityReport>(await GetAsync<string>(AddCompanyId("reports/project-profitability/", companyId)), JsonOptions);
+        => await GetListAsync<ProjectProfitabilityReport>(AddCompanyId("reports/project-profitability/", companyId));
 
     /// <summary>Отчёт собственника по проектам.</summary>
     public Task<OwnerProjectReport?> GetOwnerProjectReportAsync(Guid companyId, Guid? clientId = null, Guid? constructionObjectId = null, Guid? estimateId = null, bool activeClientsOnly = true, bool activeEstimatesOnly = false)

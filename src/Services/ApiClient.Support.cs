@@ -7,8 +7,8 @@ public partial class ApiClient
 {
     #region Notifications
 
-    public async Task<List<NotificationDto>> GetNotificationsAsync()
-        => DeserializeListOrPaginated<NotificationDto>(await GetAsync<string>("notifications/"), JsonOptions);
+    public Task<List<NotificationDto>> GetNotificationsAsync()
+        => GetListAsync<NotificationDto>("notifications/");
 
     public async Task<int> GetUnreadNotificationCountAsync()
         => (await GetAsync<UnreadCountDto>("notifications/unread-count/"))?.Count ?? 0;
@@ -18,8 +18,8 @@ public partial class ApiClient
 
     public Task MarkAllNotificationsReadAsync() => PostAsync<string>("notifications/read-all/", null);
 
-    public async Task<List<NotificationPreferenceDto>> GetNotificationPreferencesAsync()
-        => DeserializeListOrPaginated<NotificationPreferenceDto>(await GetAsync<string>("notifications/preferences/"), JsonOptions);
+    public Task<List<NotificationPreferenceDto>> GetNotificationPreferencesAsync()
+        => GetListAsync<NotificationPreferenceDto>("notifications/preferences/");
 
     public Task UpdateNotificationPreferenceAsync(string eventCode, bool isEnabled)
         => PatchAsync<string>("notifications/preferences/", new { event_code = eventCode, is_enabled = isEnabled });
@@ -28,8 +28,8 @@ public partial class ApiClient
 
     #region Support
 
-    public async Task<List<SupportTicketListItemDto>> GetSupportTicketsAsync(Guid companyId)
-        => DeserializeListOrPaginated<SupportTicketListItemDto>(await GetAsync<string>($"support/tickets/?company_id={companyId}"), JsonOptions);
+    public Task<List<SupportTicketListItemDto>> GetSupportTicketsAsync(Guid companyId)
+        => GetListAsync<SupportTicketListItemDto>($"support/tickets/?company_id={companyId}");
 
     public Task<SupportTicketDetailsDto?> GetSupportTicketAsync(Guid companyId, Guid ticketId)
         => GetAsync<SupportTicketDetailsDto>($"support/tickets/{ticketId}/?company_id={companyId}");
@@ -51,8 +51,8 @@ public partial class ApiClient
     public Task<SupportTicketDetailsDto?> ReopenSupportTicketAsync(Guid companyId, Guid ticketId)
         => PostAsync<SupportTicketDetailsDto>($"support/tickets/{ticketId}/reopen/?company_id={companyId}", null);
 
-    public async Task<List<TrainingCategoryDto>> GetTrainingCategoriesAsync(Guid companyId)
-        => DeserializeListOrPaginated<TrainingCategoryDto>(await GetAsync<string>($"training/categories/?company_id={companyId}"), JsonOptions);
+    public Task<List<TrainingCategoryDto>> GetTrainingCategoriesAsync(Guid companyId)
+        => GetListAsync<TrainingCategoryDto>($"training/categories/?company_id={companyId}");
 
     #endregion
 }

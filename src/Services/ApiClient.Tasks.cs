@@ -7,8 +7,8 @@ namespace IxneNia.Services;
 /// </summary>
 public partial class ApiClient
 {
-    public async Task<List<TaskChoiceDto>> GetTaskChoicesAsync(Guid companyId)
-        => DeserializeListOrPaginated<TaskChoiceDto>(await GetAsync<string>($"companies/{companyId}/task-choices/"), JsonOptions);
+    public Task<List<TaskChoiceDto>> GetTaskChoicesAsync(Guid companyId)
+        => GetListAsync<TaskChoiceDto>($"companies/{companyId}/task-choices/");
 
     public Task<TaskChoiceDto?> CreateTaskChoiceAsync(Guid companyId, TaskChoiceDto choice)
         => PostAsync<TaskChoiceDto>($"companies/{companyId}/task-choices/", choice);
@@ -19,11 +19,11 @@ public partial class ApiClient
     public Task DeleteTaskChoiceAsync(Guid companyId, Guid choiceId)
         => DeleteAsync($"companies/{companyId}/task-choices/{choiceId}/");
 
-    public async Task<List<TaskDto>> GetTasksAsync(Guid companyId, string? type = null, Guid? clientId = null, Guid? constructionObjectId = null, string? status = null, string? priority = null, string? section = null, string? performerId = null, string? creatorId = null, string? search = null, string? ordering = null)
-        => DeserializeListOrPaginated<TaskDto>(await GetAsync<string>(AddQuery(AddCompanyId("tasks/", companyId),
+    public Task<List<TaskDto>> GetTasksAsync(Guid companyId, string? type = null, Guid? clientId = null, Guid? constructionObjectId = null, string? status = null, string? priority = null, string? section = null, string? performerId = null, string? creatorId = null, string? search = null, string? ordering = null)
+        => GetListAsync<TaskDto>(AddQuery(AddCompanyId("tasks/", companyId),
             ("task_type", type), ("client_id", clientId), ("construction_object_id", constructionObjectId), ("status", status),
             ("priority", priority), ("section", section), ("performer_id", performerId), ("creator_id", creatorId),
-            ("search", search), ("ordering", ordering))), JsonOptions);
+            ("search", search), ("ordering", ordering)));
 
     public Task<TaskDto?> CreateTaskAsync(Guid companyId, TaskCreateDto taskData)
         => PostAsync<TaskDto>(AddCompanyId("tasks/", companyId), taskData);
