@@ -89,7 +89,7 @@ public static class EstimatesApi
                 "discount_percent", "discount_amount" })
                 if (b[k] is { } v) e[k] = v.DeepClone();
             if (b["status"].Str() is "draft" or "completed" or "archived") e["status"] = b["status"].Str();
-            var known = (e["items"]!.AsArray().Concat(e["items_snapshot"] as JsonArray ?? [])).Select(i => i!["id"].Str()).ToHashSet();
+            var known = (e["items"]!.AsArray().Concat(e["approved_items"] as JsonArray ?? [])).Select(i => i!["id"].Str()).ToHashSet();
             e["items"] = Items(b["items"] as JsonArray, known);
             Totals(e);
             return Save(c, before, e, "update");
@@ -127,11 +127,13 @@ public static class EstimatesApi
             e["status"] = "in_work_pending";
             return Save(c, before, e, "move_to_work");
         });
+        // The approved lines are kept as "approved_items": estimate answers carry the current lines (pending edits included) under "items",
+        // while the diff, reject_changes and the accounting view's "items_snapshot" work from the approved ones.
         Step("approve_work", ["in_work_pending"], "Смета не ждёт подтверждения.", (e, _, _) =>
         {
             e["status"] = "active";
             e["revision_comment"] = "";
-            e["items_snapshot"] = e["items"]!.DeepClone();
+            e["approved_items"] = e["items"]!.DeepClone();
             e["accounting_items_snapshot"] = e["items"]!.DeepClone();
         });
         Step("reject_work", ["in_work_pending"], "Смета не ждёт подтверждения.", (e, b, c) =>
@@ -142,12 +144,12 @@ public static class EstimatesApi
         });
         Step("approve_changes", ["active"], "Нет изменений для подтверждения.", (e, _, _) =>
         {
-            e["items_snapshot"] = e["items"]!.DeepClone();
+            e["approved_items"] = e["items"]!.DeepClone();
             e["accounting_items_snapshot"] = e["items"]!.DeepClone();
         });
         Step("reject_changes", ["active"], "Нет изменений для отклонения.", (e, _, _) =>
         {
-            e["items"] = e["items_snapshot"]!.DeepClone();
+            e["items"] = e["approved_items"]!.DeepClone();
             Totals(e);
         });
         api.MapGet("estimates/{id}/comments/", (HttpContext c, string id) => Est(c, id) == null ? Res.NotFound()
@@ -180,7 +182,7 @@ public static class EstimatesApi
             var a = new JsonObject(new[] { "id", "company", "construction_object", "title", "status", "estimate_markup_percent", "has_pending_changes",
                 "accounting_items_snapshot" }.Where(k => e[k] != null).Select(k => KeyValuePair.Create(k, e[k]!.DeepClone())))
             {
-                ["items_snapshot"] = (e["items_snapshot"] ?? e["items"])!.DeepClone(),
+                ["items_snapshot"] = (e["approved_items"] ?? e["items"])!.DeepClone(),
                 ["changed_item_ids"] = new JsonArray(Diff(e).Items.Where(i => i!["change_state"].Str() != "unchanged").Select(i => (JsonNode?)i!["id"].Str()).ToArray()),
                 ["payments"] = new JsonArray(store.Where(Pays, p => p["estimate"].Str() == id).ToArray<JsonNode?>()),
                 ["documents"] = new JsonArray(DocsOf(store, c, id).ToArray())
@@ -264,7 +266,7 @@ public static class EstimatesApi
     /// <summary>Items against the approved snapshot (all unchanged before approval), with the old values of changed fields, and the counts.</summary>
     static (JsonArray Items, JsonObject Summary) Diff(JsonObject e)
     {
-        var snap = e["items_snapshot"] as JsonArray;
+        var snap = e["approved_items"] as JsonArray;
         var list = new JsonArray();
         foreach (var i in e["items"]!.AsArray().Select(n => (JsonObject)n!.DeepClone()))
         {

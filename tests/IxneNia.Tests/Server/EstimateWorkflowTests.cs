@@ -13,7 +13,7 @@ public class EstimateWorkflowTests(ServerFixture f)
         return path;
     }
 
-    static async Task<(ApiClient Api, Guid Co, Estimate E)> InWorkAsync(ServerFixture f)
+    internal static async Task<(ApiClient Api, Guid Co, Estimate E)> InWorkAsync(ServerFixture f)
     {
         var (api, co, _, e) = await EstimateSetup.NewAsync(f);
         await api.MoveEstimateToWorkAsync(co, e.Id, SignedFile());
@@ -57,7 +57,10 @@ public class EstimateWorkflowTests(ServerFixture f)
         var changed = diff.Items.Single(i => i.Id == kept);
         Assert.Equal((ItemChangeState.Modified, 200m), (changed.ChangeState, changed.GetOriginalValue<decimal>("price")));
         Assert.True(diff.Items.Single(i => i.Id == gone).IsDeleted);
-        Assert.Equal([kept, gone], (await api.GetEstimateAsync(e.Id, co))!.Items.Select(i => i.Id));
+        var added = diff.Items.Single(i => i.ChangeState == ItemChangeState.Added).Id;
+        var pending = (await api.GetEstimateAsync(e.Id, co))!;
+        Assert.Equal([(kept, 250m), (added, 100m)], pending.Items.Select(i => (i.Id, i.Price)));
+        Assert.Equal([kept, gone], (await api.GetEstimateAccountingAsync(co, e.Id))!.ItemsSnapshot!.Select(i => i.Id));
 
         var done = accept ? await api.ApproveEstimateChangesAsync(co, e.Id) : await api.RejectEstimateChangesAsync(co, e.Id);
         Assert.False(done!.HasPendingChanges);
