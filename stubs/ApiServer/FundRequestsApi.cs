@@ -255,7 +255,7 @@ public static class FundRequestsApi
         });
     }
 
-    static List<JsonObject> Bills(JsonObject d) => (d["bills"] as JsonArray ?? []).Select(x => x!.AsObject()).ToList();
+    public static List<JsonObject> Bills(JsonObject d) => (d["bills"] as JsonArray ?? []).Select(x => x!.AsObject()).ToList();
 
     static JsonObject NewBill(JsonObject src, string status)
     {

@@ -79,8 +79,8 @@ public static class HistoryApi
         }
         else if (model == "fund_request")
         {
-            var old = (ch["bills"]?["old"] as JsonArray ?? []).Select(b => b!["id"].Str()).ToHashSet();
-            foreach (var b in (ch["bills"]?["new"] as JsonArray ?? []).OfType<JsonObject>().Where(b => b["estimate"] != null && !old.Contains(b["id"].Str())))
+            var old = BillsIn(a, "old").Select(b => b["id"].Str()).ToHashSet();
+            foreach (var b in BillsIn(a, "new").Where(b => b["estimate"] != null && !old.Contains(b["id"].Str())))
                 yield return Bill(store, a, "bill_create", "Создание счета", id, b, b["amount"], BillIcon, BillColor);
         }
         else if (model == "fund_request_bill" && action == "update" && BillOf(audit, id) is ({ } request, { } bill) && bill["estimate"] != null)
@@ -92,16 +92,19 @@ public static class HistoryApi
         }
     }
 
+    /// <summary>The bills of a fund request audit entry, before ("old") or after ("new") the write.</summary>
+    static IEnumerable<JsonObject> BillsIn(JsonObject a, string side) => (a["changes"]?["bills"]?[side] as JsonArray ?? []).OfType<JsonObject>();
+
     /// <summary>The request id and last known state of a bill, from the fund request writes that carried it.</summary>
     static (string? Request, JsonObject? Bill) BillOf(List<JsonObject> audit, string billId) => audit
         .Where(a => a["model_name"].Str() == "fund_request")
-        .Select(a => (a["object_id"].Str(), (a["changes"]?["bills"]?["new"] as JsonArray ?? []).OfType<JsonObject>().FirstOrDefault(b => b["id"].Str() == billId)))
+        .Select(a => (a["object_id"].Str(), BillsIn(a, "new").FirstOrDefault(b => b["id"].Str() == billId)))
         .LastOrDefault(x => x.Item2 != null);
 
     static JsonObject Bill(Store store, JsonObject a, string type, string title, string? request, JsonObject bill, JsonNode? amount, string icon, string color)
     {
         var id = bill["id"].Str();
-        var open = (store.Get("fund_requests", request)?["bills"] as JsonArray ?? []).Any(b => b!["id"].Str() == id);
+        var open = store.Get("fund_requests", request) is { } r && FundRequestsApi.Bills(r).Any(b => b["id"].Str() == id);
         var e = Event(store, a, type, title, bill["estimate"].Str(), null, null, amount, "bill", id, open, icon, color);
         e["id"] = $"{a["id"].Str()}:{id}";
         e["description"] = bill["title"].Str() ?? a["object_label"].Str();
