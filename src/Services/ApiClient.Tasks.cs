@@ -1,3 +1,5 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
 using IxneNia.Models.Api;
 
 namespace IxneNia.Services;
@@ -28,8 +30,13 @@ public partial class ApiClient
     public Task<TaskDto?> CreateTaskAsync(Guid companyId, TaskCreateDto taskData)
         => PostAsync<TaskDto>(AddCompanyId("tasks/", companyId), taskData);
 
+    /// <summary>
+    /// Sends every field, nulls included (as UpdateIncomeAsync does), so a null performer or due
+    /// date clears it.
+    /// </summary>
     public Task<TaskDto?> UpdateTaskAsync(Guid companyId, Guid taskId, TaskUpdateDto taskData)
-        => PatchAsync<TaskDto>(AddCompanyId($"tasks/{taskId}/", companyId), taskData);
+        => PatchAsync<TaskDto>(AddCompanyId($"tasks/{taskId}/", companyId), JsonSerializer.SerializeToElement(taskData,
+            new JsonSerializerOptions(JsonOptions) { DefaultIgnoreCondition = JsonIgnoreCondition.Never }));
 
     public Task DeleteTaskAsync(Guid companyId, Guid taskId)
         => DeleteAsync(AddCompanyId($"tasks/{taskId}/", companyId));

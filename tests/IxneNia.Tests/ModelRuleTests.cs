@@ -131,7 +131,7 @@ public class ModelRuleTests
     [Theory]
     [InlineData(0L, "0 B")]
     [InlineData(1023L, "1023 B")]
-    [InlineData(1536L, "1.5 KB")]
+    [InlineData(1054719L, "1.01 MB")]
     [InlineData(5L * 1024 * 1024, "5 MB")]
     [InlineData(1L << 40, "1 TB")]
     [InlineData(1L << 50, "1024 TB")]

@@ -105,7 +105,7 @@ namespace IxneNia.Models.Admin
             string[] units = { "B", "KB", "MB", "GB", "TB" };
             int unitIndex = 0;
             double size = bytes;
-            while (unitIndex < units.Length - 1 && bytes >= 1024) { size = bytes / 1024d; bytes /= 1024; unitIndex++; }
+            while (unitIndex < units.Length - 1 && bytes >= 1024) { size /= 1024; bytes /= 1024; unitIndex++; }
             return $"{size:0.##} {units[unitIndex]}";
         }
     }

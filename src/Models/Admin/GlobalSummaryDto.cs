@@ -116,7 +116,7 @@ namespace IxneNia.Models.Admin
             double size = bytes;
             // bytes is divided alongside size so the loop test uses the whole-unit count; size
             // keeps the fraction for display.
-            while (unitIndex < units.Length - 1 && bytes >= 1024) { size = bytes / 1024d; bytes /= 1024; unitIndex++; }
+            while (unitIndex < units.Length - 1 && bytes >= 1024) { size /= 1024; bytes /= 1024; unitIndex++; }
             return $"{size:0.##} {units[unitIndex]}";
         }
     }

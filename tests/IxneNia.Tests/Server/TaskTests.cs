@@ -40,11 +40,18 @@ public class TaskTests(ServerFixture f)
         Assert.Equal((1, "Сидоров Олег", "Дом", "В работе", "#0A0", "high", "Иван Петров", "Иван Петров", Owner),
             (t!.Number, t.ClientName, t.ObjectName, t.Status, t.StatusColor, t.Priority, t.PerformerName, t.CreatorName, t.CreatorId));
 
-        var u = await api.UpdateTaskAsync(co, t.Id, new TaskUpdateDto { Description = "М300", Performer = Admin });
+        var update = new TaskUpdateDto { TaskType = "site", ClientId = client.Id, ConstructionObjectId = site.Id, Title = "Залить фундамент", Description = "М300", Status = "work", DueDate = "2030-05-01", Performer = Admin };
+        var u = await api.UpdateTaskAsync(co, t.Id, update);
         Assert.Equal(("Залить фундамент", "М300", "Анна Смирнова"), (u!.Title, u.Description, u.PerformerName));
         var admin = await f.SignInAsync(ServerFixture.AdminLogin, ServerFixture.AdminPassword);
         var n = Assert.Single(await admin.GetNotificationsAsync(), n => n.ObjectId == t.Id.ToString());
         Assert.Equal(("task_assigned", "Иван Петров", "Сидоров Олег"), (n.EventCode, n.SenderName, n.ClientName));
+
+        update.Performer = null;
+        update.DueDate = null;
+        await api.UpdateTaskAsync(co, t.Id, update);
+        var read = Assert.Single(await api.GetTasksAsync(co));
+        Assert.Equal((null, "Не назначен", null, "М300"), (read.PerformerId, read.PerformerName, read.DueDate, read.Description));
 
         await api.DeleteTaskAsync(co, t.Id);
         Assert.Empty(await api.GetTasksAsync(co));
