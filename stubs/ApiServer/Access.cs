@@ -44,6 +44,7 @@ public static class Access
         var user = auth.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? ctx.Store().UserByToken(auth[7..].Trim()) : null;
         if (user == null) return Res.Detail(401, "Учетные данные не были предоставлены.");
         ctx.Items["user"] = user;
+        ctx.Store().Seen(user["id"].Str()!);
         var seg = ctx.Request.Path.Value!.Split('/', StringSplitOptions.RemoveEmptyEntries);
         var company = seg.Length > 3 && seg[2] == "companies" && Guid.TryParse(seg[3], out _) ? seg[3] : ctx.Request.Query["company_id"].FirstOrDefault();
         return string.IsNullOrEmpty(company) ? null : ctx.RequireMember(company);

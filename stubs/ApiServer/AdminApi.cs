@@ -25,6 +25,9 @@ public static class AdminApi
             var payers = paid.Where(p => At(p["paid_at"]) >= now().AddDays(-30)).Select(p => p["company"].Str()).Distinct().Count();
             var subs = store.Where("subscriptions");
             var estimates = store.Where("estimates");
+            var users = store.Where("users");
+            int SeenSince(IEnumerable<JsonObject> list, DateTime since) => list.Count(u => store.LastSeen(u["id"].Str()) >= since);
+            var old = users.Where(u => At(u["created_at"]) < now().AddDays(-30)).ToList();
             return Results.Json(new JsonObject
             {
                 ["mrr"] = mrr, ["arr"] = mrr * 12, ["arpu"] = payers > 0 ? Math.Round(mrr / payers, 2) : 0, ["forecast_next_month"] = mrr,
@@ -34,9 +37,11 @@ public static class AdminApi
                 ["estimates_by_status"] = new JsonArray(estimates.GroupBy(e => e["status"].Str() ?? "draft")
                     .Select(s => (JsonNode?)new JsonObject { ["status"] = s.Key, ["count"] = s.Count() }).ToArray()),
                 ["revenue_chart"] = Chart(paid.Where(p => At(p["paid_at"]) >= from).Select(p => (At(p["paid_at"]), p["amount"].Dec()))),
-                ["registrations_chart"] = Chart(store.Where("users").Where(u => At(u["created_at"]) >= from).Select(u => (At(u["created_at"]), 1m))),
+                ["registrations_chart"] = Chart(users.Where(u => At(u["created_at"]) >= from).Select(u => (At(u["created_at"]), 1m))),
                 ["new_objects_30d_count"] = store.Where("construction_objects", o => At(o["created_at"]) >= now().AddDays(-30)).Count,
-                ["total_users_count"] = store.Where("users").Count, ["total_companies_count"] = store.Where("companies").Count,
+                ["online_users_count"] = SeenSince(users, now().AddMinutes(-5)), ["dau"] = SeenSince(users, now().AddDays(-1)),
+                ["mau"] = SeenSince(users, now().AddDays(-30)), ["retention_30d"] = old.Count > 0 ? Math.Round(100m * SeenSince(old, now().AddDays(-30)) / old.Count, 1) : 0,
+                ["total_users_count"] = users.Count, ["total_companies_count"] = store.Where("companies").Count,
                 ["paid_subscriptions_count"] = subs.Count(s => s["status"].Str() == "active"), ["trial_subscriptions_count"] = subs.Count(s => s["status"].Str() == "trial"),
                 ["expiring_soon_7d"] = subs.Count(s => s["status"].Str() == "active" && At(s["expires_at"]) is var e && e >= now() && e <= now().AddDays(7)),
                 ["system_errors_24h"] = store.Where("system_errors", e => At(e["created_at"]) >= now().AddDays(-1)).Count,

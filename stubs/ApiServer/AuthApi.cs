@@ -131,6 +131,8 @@ public static class AuthApi
     public static IResult SignedIn(Store store, JsonObject user, string? deviceId = null, bool newDeviceToken = true)
     {
         var id = user["id"].Str()!;
+        user = store.Update("users", id, new JsonObject { ["last_login"] = Store.Now() })!;
+        store.Seen(id);
         var answer = new JsonObject
         {
             ["success"] = true,

@@ -1,6 +1,7 @@
 // Part of the stand-in of the service's REST API (see Program.cs); state lives in memory.
 using System.Text;
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Http.Features;
 
 namespace ApiServer;
 
@@ -50,9 +51,11 @@ public static class CatalogApi
             }
             return Results.Json(name, statusCode: 201);
         });
-        api.MapDelete(U + "{name}/", (HttpContext c, string companyId, string name) =>
+        api.MapDelete(U + "{name}/", (HttpContext c, string companyId) =>
         {
-            name = Uri.UnescapeDataString(name);
+            // Routing leaves %2F escaped, so the name is decoded once from the raw path's last segment.
+            var raw = c.Features.Get<IHttpRequestFeature>()!.RawTarget.Split('?')[0].TrimEnd('/');
+            var name = Uri.UnescapeDataString(raw[(raw.LastIndexOf('/') + 1)..]);
             if (Unit(companyId, name) is not { } u) return Res.NotFound();
             store.Delete("company_units", u["id"].Str()!);
             store.Audit(c, companyId, "database", "delete", "company_unit", u["id"].Str(), name);

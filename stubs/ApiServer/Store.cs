@@ -6,7 +6,8 @@ using System.Text.Json;
 namespace ApiServer;
 
 /// <summary>
-/// In-memory JSON documents (collection → id → JsonObject) plus tokens, the code outbox and file bytes, under one lock.
+/// In-memory JSON documents (collection → id → JsonObject) plus tokens, last-request times, the code outbox and file bytes,
+/// under one lock.
 /// Documents handed out are copies: change them through Update/Replace.
 /// </summary>
 public sealed class Store
@@ -16,6 +17,7 @@ public sealed class Store
     readonly Dictionary<string, string> _tokens = new(), _devices = new();
     readonly List<(string Email, string Purpose, string Code)> _outbox = new();
     readonly Dictionary<string, byte[]> _bytes = new();
+    readonly Dictionary<string, DateTime> _seen = new();
 
     /// <summary>Audit section code → display name; areas add theirs.</summary>
     public Dictionary<string, string> Sections { get; } = new();
@@ -117,6 +119,12 @@ public sealed class Store
         lock (_lock) _tokens.TryGetValue(token, out id);
         return Get("users", id);
     }
+
+    /// <summary>Notes that the user made a request (or signed in) now.</summary>
+    public void Seen(string userId) { lock (_lock) _seen[userId] = DateTime.UtcNow; }
+
+    /// <summary>When the user last made a request, or null if never since the start.</summary>
+    public DateTime? LastSeen(string? userId) { lock (_lock) return userId != null && _seen.TryGetValue(userId, out var d) ? d : null; }
 
     public string IssueDeviceToken(string userId, string deviceId)
     {

@@ -28,8 +28,9 @@ public class AdminTests(ServerFixture f)
     }
 
     [Fact]
-    public async Task Summary_counts_users_companies_storage_and_revenue()
+    public async Task Summary_counts_users_companies_storage_revenue_and_activity()
     {
+        await f.SignInAsync();
         var admin = await Admin();
         var before = await admin.GetGlobalSummaryAsync();
         var (_, _, paid) = await PaidCompanyWithFileAsync();
@@ -43,6 +44,8 @@ public class AdminTests(ServerFixture f)
             (Drafts(after), after.TotalEstimateSum, after.NewObjects30dCount));
         Assert.Equal((after.Mrr * 12, after.Mrr), (after.Arr, after.RevenueChart.Sum(p => p.Value)));
         Assert.Equal((await admin.GetSystemErrorsAsync())!.Count, after.SystemErrors24h);
+        // The new user signed in; both seeded users, registered long ago, were seen.
+        Assert.Equal((before.OnlineUsersCount + 1, before.Dau + 1, before.Mau + 1, 100m), (after.OnlineUsersCount, after.Dau, after.Mau, after.Retention30d));
     }
 
     [Fact]
@@ -99,6 +102,8 @@ public class AdminTests(ServerFixture f)
         var reset = await admin.ResetUserPasswordAsync(id);
         Assert.Equal(user.Email, reset!.Email);
         await f.SignInAsync(user.Email!, reset.NewPassword!);
+        var again = Assert.Single((await admin.GetAdminUsersAsync())!, u => u.Id == id);
+        Assert.InRange(user.LastLogin!.Value, DateTime.UtcNow.AddMinutes(-1), again.LastLogin!.Value.AddTicks(-1));
         Assert.False((await new ApiClient(f.BaseUrl).LoginAsync(user.Email!, "pass123")).Success);
         await Assert.ThrowsAsync<HttpRequestException>(() => admin.ResetUserPasswordAsync(Guid.NewGuid().ToString()));
     }

@@ -19,7 +19,9 @@ public class CatalogTests(ServerFixture f)
 
         Assert.Equal("м/ч", await api.CreateCompanyUnitAsync(co, " м/ч "));
         await api.CreateCompanyUnitAsync(co, "рейс");
+        await api.CreateCompanyUnitAsync(co, "5%20");
         await api.DeleteCompanyUnitAsync(co, "м/ч");
+        await api.DeleteCompanyUnitAsync(co, "5%20");
         Assert.Equal(["рейс"], await api.GetCompanyUnitsAsync(co));
 
         await api.DeleteDatabaseItemAsync(co, item.Id);
