@@ -1,5 +1,4 @@
 using System.Text.Json;
-using System.Text.Json.Serialization;
 using IxneNia.Models.Api;
 
 namespace IxneNia.Services;
@@ -35,8 +34,7 @@ public partial class ApiClient
     /// date clears it.
     /// </summary>
     public Task<TaskDto?> UpdateTaskAsync(Guid companyId, Guid taskId, TaskUpdateDto taskData)
-        => PatchAsync<TaskDto>(AddCompanyId($"tasks/{taskId}/", companyId), JsonSerializer.SerializeToElement(taskData,
-            new JsonSerializerOptions(JsonOptions) { DefaultIgnoreCondition = JsonIgnoreCondition.Never }));
+        => PatchAsync<TaskDto>(AddCompanyId($"tasks/{taskId}/", companyId), JsonSerializer.SerializeToElement(taskData, PatchJsonOptions));
 
     public Task DeleteTaskAsync(Guid companyId, Guid taskId)
         => DeleteAsync(AddCompanyId($"tasks/{taskId}/", companyId));

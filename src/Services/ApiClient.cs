@@ -139,20 +139,15 @@ namespace IxneNia.Services
             var endpoint = $"accounting/incomes/{incomeId}/";
             
             // Специальная сериализация для PATCH: все поля, даже null, чтобы Django увидел поле как переданное
-            var patchJsonOptions = new JsonSerializerOptions(JsonOptions)
-            {
-                DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.Never
-            };
-            
             // With Never, a property left null on the DTO is written as "field": null. The server
             // may then clear that field instead of keeping its old value, so callers must fill in
             // every field they want to keep.
-            var content = JsonSerializer.Serialize(income, patchJsonOptions);
+            var content = JsonSerializer.Serialize(income, PatchJsonOptions);
             
             
             using var httpContent = new StringContent(content, Encoding.UTF8, "application/json");
-            // This builds the PATCH by hand instead of using PatchAsync, because it needs the
-            // custom serializer options above.
+            // This builds the PATCH by hand instead of using PatchAsync, because it serializes with
+            // PatchJsonOptions.
             var response = await _httpClient.PatchAsync($"/api/v1/{endpoint}", httpContent);
             var respContent = await response.Content.ReadAsStringAsync();
             
