@@ -41,7 +41,7 @@ public static class ClientsApi
     public static string Name(JsonObject c) => $"{c["last_name"].Str()} {c["first_name"].Str()}".Trim();
 
     /// <summary>The status set for the client, else active while it has a site with no estimate or with an open one.</summary>
-    static string Status(Store store, JsonObject client)
+    public static string Status(Store store, JsonObject client)
     {
         if (client["status"].Str() is { } set) return set;
         var sites = store.Where("construction_objects", o => o["client"].Str() == client["id"].Str());

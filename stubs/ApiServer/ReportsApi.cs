@@ -46,7 +46,7 @@ public static class ReportsApi
             {
                 var (site, client) = Links(e);
                 if (Q("client_id") is { } cl && client?["id"].Str() != cl || Q("construction_object_id") is { } so && site?["id"].Str() != so
-                    || Q("estimate_id") is { } es && e["id"].Str() != es || Q("active_clients_only") == "true" && client?["status"].Str() is "archived" or "1"
+                    || Q("estimate_id") is { } es && e["id"].Str() != es || Q("active_clients_only") == "true" && client != null && ClientsApi.Status(store, client) is "archived" or "1"
                     || Q("active_estimates_only") == "true" && e["status"].Str() is "completed" or "archived")
                     continue;
                 var r = EstimateFigures(e, company);

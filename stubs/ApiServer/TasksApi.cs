@@ -60,7 +60,9 @@ public static class TasksApi
         api.MapPatch("tasks/{id}/", async (HttpContext c, string id) =>
         {
             if (Mine(c, id) is not { } old) return Res.NotFound();
-            var saved = store.Update(C, id, Clean(await Res.Body(c)))!;
+            var b = Clean(await Res.Body(c));
+            if (b.ContainsKey("title") && string.IsNullOrWhiteSpace(b["title"].Str())) return Res.Bad("Укажите название задачи.");
+            var saved = store.Update(C, id, b)!;
             store.Audit(c, old["company"].Str(), "tasks", "update", "task", id, saved["title"].Str(), Store.Diff(old, saved));
             var t = Out(store, saved);
             Assigned(store, c, t, old["performer"].Str());

@@ -43,7 +43,7 @@ public class ReportTests(ServerFixture f)
 
     [Theory]
     [InlineData(null, true, false, "A")]
-    [InlineData(null, false, false, "A B")]
+    [InlineData(null, false, false, "A B C")]
     [InlineData("client", false, false, "B")]
     [InlineData("site", false, false, "B")]
     [InlineData("estimate", true, false, "A")]
@@ -54,6 +54,11 @@ public class ReportTests(ServerFixture f)
         var a = await ProjectAsync(api, co, "A");
         var b = await ProjectAsync(api, co, "B", EstimateStatus.Завершенная);
         await api.UpdateClientStatusAsync(co, b.Client, ClientStatus.Закрытый);
+        // C's only estimate is completed, so the client is closed without a status of its own.
+        var c = await ProjectAsync(api, co, "C");
+        c.Est.Status = EstimateStatus.Завершенная;
+        await api.UpdateEstimateAsync(co, c.Est.Id, c.Est);
+        Assert.Equal(ClientStatus.Закрытый, (await api.GetClientsAsync(co)).Single(x => x.Id == c.Client).Status);
         var acc = await AccountAsync(api, co);
         await api.CreateIncomeAsync(co, new IncomeCreateDto { AccountId = acc, Amount = 1000, EstimateId = a.Est.Id });
 
@@ -63,7 +68,7 @@ public class ReportTests(ServerFixture f)
         var n = report.Rows.Count;
         Assert.Equal((2200m * n, 2000m * n, 200m * n), (report.Summary.PlannedSale, report.Summary.PlannedCost, report.Summary.PlannedProfit));
         Assert.Equal(report.Rows.Sum(r => r.FactIncome), report.Summary.FactIncome);
-        Assert.All(report.Rows, r => Assert.Equal(r.EstimateId, (r.ClientName[0] == 'A' ? a : b).Est.Id.ToString()));
+        Assert.All(report.Rows, r => Assert.Equal(r.EstimateId, (r.ClientName[0] switch { 'A' => a, 'B' => b, _ => c }).Est.Id.ToString()));
     }
 
     [Fact]

@@ -52,6 +52,10 @@ public class TaskTests(ServerFixture f)
         await api.UpdateTaskAsync(co, t.Id, update);
         var read = Assert.Single(await api.GetTasksAsync(co));
         Assert.Equal((null, "Не назначен", null, "М300"), (read.PerformerId, read.PerformerName, read.DueDate, read.Description));
+        update.Title = null;
+        var e = await Assert.ThrowsAsync<HttpRequestException>(() => api.UpdateTaskAsync(co, t.Id, update));
+        Assert.Contains("BadRequest", e.Message);
+        Assert.Equal("Залить фундамент", Assert.Single(await api.GetTasksAsync(co)).Title);
 
         await api.DeleteTaskAsync(co, t.Id);
         Assert.Empty(await api.GetTasksAsync(co));
