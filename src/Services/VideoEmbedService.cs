@@ -170,8 +170,8 @@ namespace IxneNia.Services
         }
 
         /// <summary>
-        /// Parts without "=" are dropped, and keys are compared without regard to case. Two keys
-        /// that differ only in case make ToDictionary throw.
+        /// Parts without "=" are dropped, and keys are compared without regard to case. A key
+        /// that repeats, in any case, keeps its first value.
         /// </summary>
         private static Dictionary<string, string> ParseQuery(string query)
         {
@@ -180,9 +180,10 @@ namespace IxneNia.Services
                 .Split('&', StringSplitOptions.RemoveEmptyEntries)
                 .Select(part => part.Split('=', 2))
                 .Where(parts => parts.Length == 2)
+                .GroupBy(parts => Uri.UnescapeDataString(parts[0]), StringComparer.OrdinalIgnoreCase)
                 .ToDictionary(
-                    parts => Uri.UnescapeDataString(parts[0]),
-                    parts => Uri.UnescapeDataString(parts[1]),
+                    group => group.Key,
+                    group => Uri.UnescapeDataString(group.First()[1]),
                     StringComparer.OrdinalIgnoreCase);
         }
     }

@@ -247,12 +247,13 @@ public static class EstimatesApi
     static void Totals(JsonObject e)
     {
         var items = e["items"]!.AsArray();
-        decimal cost = items.Sum(i => i!["cost"].Dec()), total = items.Sum(i => i!["total_cost"].Dec());
+        decimal cost = items.Sum(i => i!["cost"].Dec()), lines = items.Sum(i => i!["total_cost"].Dec());
         decimal up = e["unforeseen_expenses_percent"].Dec(), dp = e["discount_percent"].Dec(), mp = e["estimate_markup_percent"].Dec();
+        var total = lines * (1 + mp / 100m);
         e["estimate_markup_percent"] = mp;
         e["estimate_markup_multiplier"] = 1 + mp / 100m;
         e["base_cost"] = cost;
-        e["cost_without_estimate_markup"] = total;
+        e["cost_without_estimate_markup"] = lines;
         e["total_cost"] = total;
         e["total_markup_amount"] = total - cost;
         e["unforeseen_expenses_percent"] = up;

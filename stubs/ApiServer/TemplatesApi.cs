@@ -74,7 +74,7 @@ public static class TemplatesApi
         f["items_count"] = items.Count;
         f["base_cost"] = items.Sum(i => i!["cost"].Dec());
         f["cost_without_estimate_markup"] = items.Sum(i => i!["total_cost"].Dec());
-        f["total_cost"] = f["cost_without_estimate_markup"]!.DeepClone();
+        f["total_cost"] = f["cost_without_estimate_markup"].Dec() * (1 + (f.ContainsKey("estimate_markup_percent") ? f : stored)["estimate_markup_percent"].Dec() / 100m);
         return null;
     }
 }

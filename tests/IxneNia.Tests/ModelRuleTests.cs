@@ -40,21 +40,21 @@ public class ModelRuleTests
     [Fact]
     public void Estimate_totals_come_from_items_or_else_from_the_stored_total()
     {
-        var e = new Estimate { Items = Items(), TotalCostValue = 9, UnforeseenExpensesAmount = 30, DiscountAmount = 20, DiscountPercent = 50 };
-        var bare = new Estimate { TotalCostValue = 100000, UnforeseenExpensesAmount = 2000, DiscountAmount = 5000 };
+        var e = new Estimate { Items = Items(), TotalCostValue = 9, UnforeseenExpensesAmount = 30, DiscountAmount = 20, DiscountPercent = 50, EstimateMarkupPercent = 10 };
+        var bare = new Estimate { TotalCostValue = 100000, UnforeseenExpensesAmount = 2000, DiscountAmount = 5000, EstimateMarkupPercent = 10 };
 
-        Assert.Equal((250m, 270m, 20m, 280m), (e.BaseCost, e.TotalCost, e.TotalMarkupAmount, e.FinalTotalCost));
+        Assert.Equal((250m, 297m, 47m, 307m), (e.BaseCost, e.TotalCost, e.TotalMarkupAmount, e.FinalTotalCost));
         Assert.Equal((100000m, 97000m), (bare.TotalCost, bare.FinalTotalCost));
     }
 
     [Fact]
     public void Template_totals_prefer_items_and_fall_back_to_stored_values()
     {
-        var withItems = new EstimateTemplate { Items = Items(), TotalCostValue = 1, UnforeseenExpensesAmount = 500, DiscountAmount = 300 };
+        var withItems = new EstimateTemplate { Items = Items(), TotalCostValue = 1, UnforeseenExpensesAmount = 500, DiscountAmount = 300, EstimateMarkupPercent = 10 };
         var noList = new EstimateTemplate { Items = null!, BaseCostValue = 7, CostWithoutEstimateMarkupValue = 8, TotalCostValue = 10000, UnforeseenExpensesAmount = 500, DiscountAmount = 300 };
         var emptyList = new EstimateTemplate { BaseCostValue = 7, TotalCostValue = 10000 };
 
-        Assert.Equal((250m, 270m, 270m, 470m), (withItems.BaseCost, withItems.CostWithoutEstimateMarkup, withItems.TotalCost, withItems.FinalTotalCost));
+        Assert.Equal((250m, 270m, 297m, 497m), (withItems.BaseCost, withItems.CostWithoutEstimateMarkup, withItems.TotalCost, withItems.FinalTotalCost));
         Assert.Equal((7m, 8m, 10000m, 10200m), (noList.BaseCost, noList.CostWithoutEstimateMarkup, noList.TotalCost, noList.FinalTotalCost));
         Assert.Equal((0m, 10000m), (emptyList.BaseCost, emptyList.TotalCost));
     }
@@ -70,6 +70,8 @@ public class ModelRuleTests
         Assert.Equal("Старое", item.GetOriginalValue<string>("name"));
         Assert.Equal(0m, item.GetOriginalValue<decimal>("unit"));
         Assert.Equal(0m, item.GetOriginalValue<decimal>("quantity"));
+        var read = System.Text.Json.JsonSerializer.Deserialize<EstimateItem>("""{"changed_fields":{"price":120,"name":"Старое"}}""")!;
+        Assert.Equal((120m, "Старое"), (read.GetOriginalValue<decimal>("price"), read.GetOriginalValue<string>("name")));
 
         var clone = item.Clone();
         clone.ChangedFields!.Remove("price");

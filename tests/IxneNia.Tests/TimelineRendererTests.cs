@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using IxneNia.Models.History;
 using O = IxneNia.Shared.History.ClientHistoryTimelineRenderOptions;
 using R = IxneNia.Shared.History.ClientHistoryTimelineRenderer;
@@ -75,6 +76,16 @@ public class TimelineRendererTests
         Assert.True(html.IndexOf(">First<") < html.IndexOf(">Second<"));
         Assert.Contains("<div class=\"cht-event cht-bottom cht-locked\"", html);
         Assert.Contains("01.03.2025", html);
+    }
+
+    [Fact]
+    public void A_farther_lane_clears_the_whole_stack_of_the_nearer_one()
+    {
+        var html = R.RenderContent([.. Ev("A1"), .. Ev("A2"), .. Ev("A3"), .. Ev("B", 2), .. Ev("C", 3), .. Ev("D", 30)]);
+        var y = Regex.Matches(html, @"--y:(\d+)px;[^>]*>\s*<span class=""cht-event-icon"">[^<]*</span>\s*<span class=""cht-event-title"">(\w+)<")
+            .ToDictionary(m => m.Groups[2].Value, m => int.Parse(m.Groups[1].Value));
+
+        Assert.True(y["C"] + 30 < new[] { y["A1"], y["A2"], y["A3"] }.Min());
     }
 
     [Fact]

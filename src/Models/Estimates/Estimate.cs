@@ -113,7 +113,7 @@ namespace IxneNia.Models.Estimates
                 // Если есть состав расчетной сметы, считаем итог клиента от позиций.
                 if (Items != null && Items.Count > 0)
                 {
-                    return CostWithoutEstimateMarkup;
+                    return CostWithoutEstimateMarkup * (1 + EstimateMarkupPercent / 100m);
                 }
 
                 return TotalCostValue;

@@ -128,6 +128,18 @@ public class EstimateItem
         if (ChangedFields == null || !ChangedFields.TryGetValue(fieldName, out var value))
             return default;
 
+        // Values read by the serializer arrive as JsonElement; they are taken as the client's
+        // parsers take them: strings, decimals and booleans.
+        if (value is JsonElement element)
+            value = element.ValueKind switch
+            {
+                JsonValueKind.String => element.GetString(),
+                JsonValueKind.Number => element.GetDecimal(),
+                JsonValueKind.True => true,
+                JsonValueKind.False => false,
+                _ => null
+            };
+
         if (value is T typedValue) return typedValue;
 
         try { return (T)Convert.ChangeType(value, typeof(T)); }

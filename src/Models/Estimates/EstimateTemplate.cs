@@ -54,10 +54,11 @@ public class EstimateTemplate
     public decimal TotalCostValue { get; set; }
 
     /// <summary>
-    /// Unlike the two sums above, an empty list falls back to TotalCostValue here.
+    /// CostWithoutEstimateMarkup with EstimateMarkupPercent applied. Unlike the two sums above, an
+    /// empty list falls back to TotalCostValue here.
     /// </summary>
     [JsonIgnore]
-    public decimal TotalCost => (Items is { Count: > 0 }) ? CostWithoutEstimateMarkup : TotalCostValue;
+    public decimal TotalCost => (Items is { Count: > 0 }) ? CostWithoutEstimateMarkup * (1 + EstimateMarkupPercent / 100m) : TotalCostValue;
 
     [JsonPropertyName("unforeseen_expenses_percent")]
     public decimal UnforeseenExpensesPercent { get; set; }

@@ -287,11 +287,16 @@ body{margin:0;font-family:Inter,-apple-system,BlinkMacSystemFont,"Segoe UI",sans
             days[i].Lane = PlaceColumnOnSide(lanes, days[i].X, columnWidthPercent, gapPercent);
         }
 
+        // A farther lane clears the tallest stack of each nearer lane on its side, plus the lane
+        // gap, so single-strip stacks move 64px (strip 30 + lane gap 34) per lane.
+        int LaneShift(DayColumn day) => Enumerable.Range(0, day.Lane)
+            .Sum(nearer => days.Where(x => x.Side == day.Side && x.Lane == nearer).Max(x => x.StackHeight) + LaneGapPx);
+
         var stackHeight = Math.Max(
-            days.Where(day => day.Side == "top").Select(day => day.StackHeight + day.Lane * (StripHeightPx + LaneGapPx)).DefaultIfEmpty(0).Max(),
+            days.Where(day => day.Side == "top").Select(day => day.StackHeight + LaneShift(day)).DefaultIfEmpty(0).Max(),
             0);
         var bottomHeight = Math.Max(
-            days.Where(day => day.Side == "bottom").Select(day => day.StackHeight + day.Lane * (StripHeightPx + LaneGapPx)).DefaultIfEmpty(0).Max(),
+            days.Where(day => day.Side == "bottom").Select(day => day.StackHeight + LaneShift(day)).DefaultIfEmpty(0).Max(),
             0);
         // The axis sits far enough down to fit the tallest top stack, including its lane shift,
         // plus the gap and 28px of headroom, and never above 118px.
@@ -302,11 +307,11 @@ body{margin:0;font-family:Inter,-apple-system,BlinkMacSystemFont,"Segoe UI",sans
         var items = new List<LayoutItem>();
         foreach (var day in days)
         {
-            var lane = day.Lane * (StripHeightPx + LaneGapPx);
+            var lane = LaneShift(day);
             if (day.Side == "top")
             {
                 // Top stacks grow upward from the axis; a higher lane number moves the whole stack
-                // farther up by 64px (strip 30 + lane gap 34) per lane.
+                // farther up, past the stacks of the nearer lanes.
                 day.StackTop = lineY - AxisGapPx - day.StackHeight - lane;
             }
             else

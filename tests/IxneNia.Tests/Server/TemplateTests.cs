@@ -35,7 +35,7 @@ public class TemplateTests(ServerFixture f)
         await api.CreateEstimateTemplateAsync(co, Template("Другое", null));
 
         var listed = Assert.Single(await api.GetEstimateTemplatesAsync(co, cat.Id));
-        Assert.Equal((t!.Id, "Стены", 2, 5200m), (listed.Id, listed.CategoryName, listed.ItemsCount, listed.TotalCostValue));
+        Assert.Equal((t!.Id, "Стены", 2, 5460m), (listed.Id, listed.CategoryName, listed.ItemsCount, listed.TotalCostValue));
         Assert.Equal(2, (await api.GetEstimateTemplatesAsync(co)).Count);
 
         var read = await api.GetEstimateTemplateAsync(co, t.Id);
@@ -43,7 +43,7 @@ public class TemplateTests(ServerFixture f)
         read.Items.RemoveAt(1);
         await api.UpdateEstimateTemplateAsync(co, t.Id, read);
         var again = await api.GetEstimateTemplateAsync(co, t.Id);
-        Assert.Equal(("Стена 2", 1, 2200m), (again!.Title, again.ItemsCount, again.TotalCostValue));
+        Assert.Equal(("Стена 2", 1, 2310m), (again!.Title, again.ItemsCount, again.TotalCostValue));
 
         await api.DeleteEstimateTemplateAsync(co, t.Id);
         Assert.Empty(await api.GetEstimateTemplatesAsync(co, cat.Id));
@@ -60,7 +60,7 @@ public class TemplateTests(ServerFixture f)
         var e = await api.CreateEstimateFromTemplateAsync(co, t!.Id, site!.Id, "Смета на стену");
 
         var read = Assert.Single(await api.GetEstimatesAsync(co, site.Id));
-        Assert.Equal((e!.Id, "Смета на стену", 5200m, 5m), (read.Id, read.Title, read.TotalCostValue, read.EstimateMarkupPercent));
+        Assert.Equal((e!.Id, "Смета на стену", 5460m, 5460m, 5m), (read.Id, read.Title, read.TotalCostValue, read.TotalCost, read.EstimateMarkupPercent));
         Assert.Equal(["Кладка", "Кирпич"], read.Items.Select(i => i.Name));
         Assert.NotEqual(t.Id, read.Id);
         await Assert.ThrowsAsync<HttpRequestException>(() => api.CreateEstimateFromTemplateAsync(co, Guid.NewGuid(), site.Id));
