@@ -322,14 +322,7 @@ public partial class ApiClient : IApiClient, IDisposable
             {
                 // Numbers become decimal, and objects, arrays and nulls are dropped, so
                 // ChangedFields holds only strings, decimals and booleans.
-                object? value = field.Value.ValueKind switch
-                {
-                    JsonValueKind.String => field.Value.GetString(),
-                    JsonValueKind.Number => field.Value.GetDecimal(),
-                    JsonValueKind.True => true,
-                    JsonValueKind.False => false,
-                    _ => null
-                };
+                object? value = EstimateItem.ChangedFieldValue(field.Value);
                 if (value != null)
                     item.ChangedFields[field.Name] = value;
             }

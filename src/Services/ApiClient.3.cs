@@ -355,14 +355,7 @@ public partial class ApiClient : IApiClient, IDisposable
                         // Only strings, numbers and booleans are kept. Nulls, arrays and objects
                         // give null and are dropped by the check below, so a field explicitly set
                         // to null does not appear in ChangedFields.
-                        var value = field.Value.ValueKind switch
-                        {
-                            JsonValueKind.String => (object?)field.Value.GetString(),
-                            JsonValueKind.Number => field.Value.GetDecimal(),
-                            JsonValueKind.True => true,
-                            JsonValueKind.False => false,
-                            _ => null
-                        };
+                        var value = EstimateItem.ChangedFieldValue(field.Value);
                         if (value != null)
                             estimateItem.ChangedFields[field.Name] = value;
                     }

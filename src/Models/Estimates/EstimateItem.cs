@@ -129,22 +129,28 @@ public class EstimateItem
             return default;
 
         // Values read by the serializer arrive as JsonElement; they are taken as the client's
-        // parsers take them: strings, decimals and booleans.
+        // parsers take them.
         if (value is JsonElement element)
-            value = element.ValueKind switch
-            {
-                JsonValueKind.String => element.GetString(),
-                JsonValueKind.Number => element.GetDecimal(),
-                JsonValueKind.True => true,
-                JsonValueKind.False => false,
-                _ => null
-            };
+            value = ChangedFieldValue(element);
 
         if (value is T typedValue) return typedValue;
 
         try { return (T)Convert.ChangeType(value, typeof(T)); }
         catch { return default; }
     }
+
+    /// <summary>
+    /// A changed field's JSON value as ChangedFields keeps it: a string, a decimal or a boolean;
+    /// null for anything else.
+    /// </summary>
+    internal static object? ChangedFieldValue(JsonElement value) => value.ValueKind switch
+    {
+        JsonValueKind.String => value.GetString(),
+        JsonValueKind.Number => value.GetDecimal(),
+        JsonValueKind.True => true,
+        JsonValueKind.False => false,
+        _ => null
+    };
 
     /// <summary>
     /// Guid.Empty on any bad input keeps one malformed id from failing the whole payload.
