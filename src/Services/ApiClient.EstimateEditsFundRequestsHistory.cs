@@ -61,18 +61,18 @@ public partial class ApiClient : IApiClient, IDisposable
                 // The server may send construction_object as a plain id string or as a nested
                 // object with an "id" field; both shapes are accepted, and anything else leaves
                 // the deserialized value as is.
-                if (root.TryGetProperty("construction_object", out var objProp))
+                if (root.TryGetProperty("construction_object", out var constructionObjectEl))
                 {
-                    if (objProp.ValueKind == JsonValueKind.String)
+                    if (constructionObjectEl.ValueKind == JsonValueKind.String)
                     {
-                        if (Guid.TryParse(objProp.GetString(), out var parsedObjId))
-                            updatedEstimate.ConstructionObjectId = parsedObjId;
+                        if (Guid.TryParse(constructionObjectEl.GetString(), out var parsedId))
+                            updatedEstimate.ConstructionObjectId = parsedId;
                     }
-                    else if (objProp.ValueKind == JsonValueKind.Object
-                             && objProp.TryGetProperty("id", out var objIdProp)
-                             && Guid.TryParse(objIdProp.GetString(), out var objGuidFromObj))
+                    else if (constructionObjectEl.ValueKind == JsonValueKind.Object
+                             && constructionObjectEl.TryGetProperty("id", out var idEl)
+                             && Guid.TryParse(idEl.GetString(), out var nestedId))
                     {
-                        updatedEstimate.ConstructionObjectId = objGuidFromObj;
+                        updatedEstimate.ConstructionObjectId = nestedId;
                     }
                 }
                 // If API didn't return construction_object, keep what we had locally
@@ -178,7 +178,7 @@ public partial class ApiClient : IApiClient, IDisposable
     public async Task DeleteEstimateAsync(Guid companyId, Guid estimateId)
     {
         // An empty estimate id is a no-op; no request is made.
-        if (estimateId == Guid.Empty || estimateId == default)
+        if (estimateId == Guid.Empty)
             return;
 
         var response = await _httpClient.DeleteAsync($"/api/v1/estimates/{estimateId}/?company_id={companyId}");
@@ -187,7 +187,7 @@ public partial class ApiClient : IApiClient, IDisposable
             var content = await response.Content.ReadAsStringAsync();
             // A 404 counts as success, so deleting an estimate that is already gone does not
             // throw.
-            if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
+            if (response.StatusCode == HttpStatusCode.NotFound)
                 return;
             throw new HttpRequestException($"API request failed: {response.StatusCode} - {content}");
         }
@@ -440,7 +440,7 @@ public partial class ApiClient : IApiClient, IDisposable
         if (!resp.IsSuccessStatusCode)
             throw new HttpRequestException($"UploadFundRequestBillDocuments failed: {resp.StatusCode} - {text}");
 
-        return System.Text.Json.JsonSerializer.Deserialize<FundRequestBill>(text, JsonOptions);
+        return JsonSerializer.Deserialize<FundRequestBill>(text, JsonOptions);
     }
 
     public async Task<byte[]> DownloadFundRequestDocumentAsync(Guid companyId, Guid documentId)
@@ -529,8 +529,6 @@ public partial class ApiClient : IApiClient, IDisposable
         DateTime? dateTo = null,
         string? eventType = null)
     {
-        // The separator is chosen on each append because AddCompanyId may or may not leave a query
-        // string in place.
         var url = AddCompanyId("client-history/", companyId);
         if (clientId.HasValue)
         {

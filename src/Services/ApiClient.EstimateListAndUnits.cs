@@ -18,17 +18,15 @@ namespace IxneNia.Services
     {
         /// <summary>
         /// Builds the estimate list from either a bare JSON array or a paged object with a
-        /// "results" array. Any other shape yields an empty list rather than an error. An estimate
-        /// or item that throws while being read is dropped silently, so the result can be shorter
-        /// than the server's list.
+        /// "results" array. An object without a "results" array yields an empty list rather than an
+        /// error. An estimate or item that throws while being read is dropped silently, so the
+        /// result can be shorter than the server's list.
         /// </summary>
         public async Task<List<Estimate>> GetEstimatesAsync(Guid companyId, Guid? constructionObjectId = null, string? status = null)
         {
             var endpoint = AddCompanyId("estimates/", companyId);
             if (constructionObjectId.HasValue)
             {
-                // AddCompanyId may already have added a query string, so the separator is chosen
-                // by looking for "?" instead of assuming one.
                 endpoint += endpoint.Contains("?") ? "&" : "?";
                 endpoint += $"construction_object_id={constructionObjectId.Value}";
             }
@@ -172,8 +170,7 @@ namespace IxneNia.Services
                     // Items start as an empty list, so the property is never null even when the
                     // payload has no items.
                     estimate.Items = new List<EstimateItem>();
-                    JsonElement itemElements = default;
-                    var hasItemCollection = element.TryGetProperty("items", out itemElements) && itemElements.ValueKind == JsonValueKind.Array;
+                    var hasItemCollection = element.TryGetProperty("items", out var itemElements) && itemElements.ValueKind == JsonValueKind.Array;
                     // "items" wins over "items_snapshot". The snapshot is read only when "items"
                     // is missing or is not an array.
                     if (!hasItemCollection

@@ -9,8 +9,8 @@ public partial class ApiClient : IApiClient, IDisposable
 {
     /// <summary>
     /// Throws HttpRequestException on any non-success status. The body is read before that check,
-    /// so a failed read also surfaces as an exception from this method. Missing or mistyped fields
-    /// are skipped and keep the Estimate defaults.
+    /// so a failed read also surfaces as an exception from this method. Missing fields are skipped
+    /// and keep the Estimate defaults.
     /// </summary>
     public async Task<Estimate?> GetEstimateAsync(Guid estimateId, Guid companyId)
     {
@@ -201,15 +201,8 @@ public partial class ApiClient : IApiClient, IDisposable
         }
         else if (!hasItemsArray)
         {
-            if (root.TryGetProperty("items_snapshot", out var diagnosticsNode))
-            {
-                var diagnosticsKind = diagnosticsNode.ValueKind;
-                diagnosticsKind.ToString();
-            }
-
             // With neither array present, the header fields are still returned, with an empty item
             // list and ItemsCount left as the server sent it.
-            estimate.Items = new List<EstimateItem>();
             return estimate;
         }
 
@@ -367,7 +360,6 @@ public partial class ApiClient : IApiClient, IDisposable
             catch (Exception)
             {
                 // Ignore problematic rows but keep accumulated items
-                continue;
             }
         }
 

@@ -327,18 +327,18 @@ namespace IxneNia.Services
 
             // Serializing a Dictionary<string, object> writes the keys as given. Naming policies
             // in JsonOptions do not rename dictionary keys unless a dictionary key policy is set.
-            var content = System.Text.Json.JsonSerializer.Serialize(data, JsonOptions);
+            var content = JsonSerializer.Serialize(data, JsonOptions);
             // PUT replaces the whole record. That is why every field is sent, with null text
             // fields turned into empty strings rather than left out.
             var response = await _httpClient.PutAsync($"/api/v1/companies/{companyId}/counterparties/{counterpartyId}/", 
-                new StringContent(content, System.Text.Encoding.UTF8, "application/json"));
+                new StringContent(content, Encoding.UTF8, "application/json"));
             
             var respContent = await response.Content.ReadAsStringAsync();
             
             if (!response.IsSuccessStatusCode)
                 throw new HttpRequestException($"API request failed: {response.StatusCode} - {respContent}");
 
-            return System.Text.Json.JsonSerializer.Deserialize<Models.Accounting.Counterparty>(respContent, JsonOptions);
+            return JsonSerializer.Deserialize<Models.Accounting.Counterparty>(respContent, JsonOptions);
         }
 
         /// <summary>
@@ -515,7 +515,7 @@ namespace IxneNia.Services
             if (!response.IsSuccessStatusCode)
                 throw new HttpRequestException($"API request failed: {response.StatusCode} - {content}");
 
-            return System.Text.Json.JsonSerializer.Deserialize<Models.Accounting.Expense>(content, JsonOptions);
+            return JsonSerializer.Deserialize<Models.Accounting.Expense>(content, JsonOptions);
         }
 
         /// <summary>
@@ -597,7 +597,7 @@ namespace IxneNia.Services
             if (!resp.IsSuccessStatusCode)
                 throw new HttpRequestException($"API request failed: {resp.StatusCode} - {content}");
 
-            return System.Text.Json.JsonSerializer.Deserialize<Models.Accounting.AccountingEstimate>(content, JsonOptions);
+            return JsonSerializer.Deserialize<Models.Accounting.AccountingEstimate>(content, JsonOptions);
         }
 
         // ==================== ДОКУМЕНТЫ СМЕТЫ ====================
@@ -613,14 +613,14 @@ namespace IxneNia.Services
 
             // A plain array is expected here too, and a JSON null becomes an empty list rather
             // than null.
-            return System.Text.Json.JsonSerializer.Deserialize<List<Models.Accounting.EstimateDocument>>(content, JsonOptions) ?? new();
+            return JsonSerializer.Deserialize<List<Models.Accounting.EstimateDocument>>(content, JsonOptions) ?? new();
         }
 
-        public async Task<Models.Accounting.EstimateDocument?> UploadEstimateDocumentAsync(Guid companyId, Guid estimateId, string type, string filePath)
+        public async Task<Models.Accounting.EstimateDocument?> UploadEstimateDocumentAsync(Guid companyId, Guid estimateId, string documentType, string filePath)
         {
             using var form = new MultipartFormDataContent();
             // A null type is sent as "additional", so the form always includes a type field.
-            form.Add(new StringContent(type ?? "additional"), "type");
+            form.Add(new StringContent(documentType ?? "additional"), "type");
 
             var fileContent = new ByteArrayContent(await ReadFileBytesWithSharedAccessAsync(filePath));
             fileContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/octet-stream");
@@ -635,7 +635,7 @@ namespace IxneNia.Services
             if (!response.IsSuccessStatusCode)
                 throw new HttpRequestException($"API request failed: {response.StatusCode} - {content}");
 
-            return System.Text.Json.JsonSerializer.Deserialize<Models.Accounting.EstimateDocument>(content, JsonOptions);
+            return JsonSerializer.Deserialize<Models.Accounting.EstimateDocument>(content, JsonOptions);
         }
 
         public async Task DeleteEstimateDocumentAsync(Guid companyId, Guid estimateId, Guid documentId)
@@ -682,7 +682,7 @@ namespace IxneNia.Services
 
             // Deserialization uses the shared JsonOptions, so property naming must match the rest
             // of the client.
-            var estimate = System.Text.Json.JsonSerializer.Deserialize<Models.Estimates.Estimate>(content, JsonOptions);
+            var estimate = JsonSerializer.Deserialize<Models.Estimates.Estimate>(content, JsonOptions);
             // A successful status with a body of JSON null would otherwise return null. This turns
             // it into an error, so the method never actually returns null despite its nullable
             // return type.

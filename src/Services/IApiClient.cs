@@ -103,7 +103,7 @@ public interface IApiClient
     /// The bill id is optional, so the same call is used with and without a specific bill.
     /// </summary>
     Task DeleteFundRequestAsync(Guid companyId, Guid requestId, Guid? billId = null);
-    Task<Estimate?> MoveEstimateToWorkAsync(Guid companyId, Guid estimateId, string signedFilePath, string? comment = null);
+    Task<Estimate?> MoveEstimateToWorkAsync(Guid companyId, Guid estimateId, string signedEstimateFilePath, string? comment = null);
     Task<Estimate?> ApproveEstimateWorkAsync(Guid companyId, Guid estimateId);
     Task<Estimate?> ApproveEstimateChangesAsync(Guid companyId, Guid estimateId);
     Task<Estimate?> RejectEstimateChangesAsync(Guid companyId, Guid estimateId);
@@ -208,7 +208,7 @@ public interface IApiClient
     /// </summary>
     Task<FundRequestBill?> UploadFundRequestBillDocumentsAsync(Guid companyId, Guid requestId, Guid billId, IEnumerable<string> filePaths, string docKind = "invoice");
     /// <summary>
-    /// Returns raw bytes, or null when nothing is returned.
+    /// Returns the raw bytes, empty when the body is empty.
     /// </summary>
     Task<byte[]?> DownloadFundRequestDocumentAsync(Guid companyId, Guid documentId);
     Task<FundRequest?> ApproveFundRequestAsync(Guid companyId, Guid requestId, Guid billId);

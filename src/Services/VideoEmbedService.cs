@@ -25,7 +25,8 @@ namespace IxneNia.Services
     {
         /// <summary>
         /// Returns null, despite the non-nullable return type, for blank input, a non-absolute URL,
-        /// or a scheme other than http/https. Known hosts are tried in order YouTube, Rutube, VK.
+        /// or, when no known host matches, a scheme other than http/https. Known hosts are tried
+        /// first, in order YouTube, Rutube, VK.
         /// Any other http(s) link is returned with its own URL as the embed link.
         /// </summary>
         public VideoEmbedInfo CreateEmbedInfo(string? videoUrl)

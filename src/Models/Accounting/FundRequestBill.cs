@@ -113,8 +113,8 @@ public class FundRequestBillItemsJsonConverter : JsonConverter<List<FundRequestB
         Type typeToConvert,
         JsonSerializerOptions options)
     {
-        // A null or any non-array token throws JsonException, so a missing list must be omitted
-        // rather than sent as null.
+        // Any non-array token throws JsonException. A JSON null never reaches Read: the serializer
+        // handles it and leaves the list null.
         if (reader.TokenType != JsonTokenType.StartArray)
             throw new JsonException("Expected array for estimate_item_ids");
 

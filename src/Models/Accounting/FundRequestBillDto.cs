@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using IxneNia.Models.Accounting;
 
 namespace IxneNia.Models.Accounting;
 

@@ -37,10 +37,6 @@ namespace IxneNia.Models.Api
         [JsonPropertyName("committed_cost")]
         public decimal CommittedCost { get; set; }
 
-        /// <summary>
-        /// Pending approval cost and budget balance have their own summaries. The other amounts
-        /// carry no meaning in this code beyond their JSON names.
-        /// </summary>
         [JsonPropertyName("outstanding_liabilities")]
         public decimal OutstandingLiabilities { get; set; }
 

@@ -165,8 +165,8 @@ public class DiagramItem : INotifyPropertyChanged
         get
         {
             if (!IsLinear) return 0;
-            const double MetersPerInch = 100.0;
-            return Math.Max(Width, Height) / MetersPerInch;
+            const double UnitsPerMeter = 100.0;
+            return Math.Max(Width, Height) / UnitsPerMeter;
         }
     }
 

@@ -149,8 +149,8 @@ body{margin:0;font-family:Inter,-apple-system,BlinkMacSystemFont,"Segoe UI",sans
             // A top connector runs from the strip's bottom edge down to the axis; a bottom one
             // runs from the axis down to the strip's top. Each strip draws its own, so lines from
             // one stack lie on top of each other except for the fan offset.
-            var stackEnd = item.Y + StripHeightPx;
-            var lineStart = item.Side == "top" ? stackEnd : layout.LineY;
+            var stripBottom = item.Y + StripHeightPx;
+            var lineStart = item.Side == "top" ? stripBottom : layout.LineY;
             var lineEnd = item.Side == "top" ? layout.LineY : item.Y;
             sb.Append($"""
     <div class="cht-connector cht-{item.Side}"
@@ -219,8 +219,8 @@ body{margin:0;font-family:Inter,-apple-system,BlinkMacSystemFont,"Segoe UI",sans
             day.Width = Math.Max(170, day.Events.Select(EstimateWidth).DefaultIfEmpty(StripWidthPx).Max());
         }
 
-        // Group key is the calendar day in the server's local time zone, so events near midnight
-        // UTC can land on different days depending on where this runs.
+        // Group key is the calendar day in the local time zone of the machine running this code, so
+        // events near midnight UTC can land on different days depending on where this runs.
         var contentWidth = days.Sum(day => day.Width) + Math.Max(0, days.Count - 1) * HorizontalGapPx;
         // The canvas is at least 1260px (compact) or 1500px (by date), plus 220px of margin around
         // the columns. Three 200px days give 600 + 2*62 = 724, and 724 + 220 = 944, so the width
@@ -232,7 +232,7 @@ body{margin:0;font-family:Inter,-apple-system,BlinkMacSystemFont,"Segoe UI",sans
         var maxColumnWidthPercent = maxWidth / (double)width * 100;
         // Widths are turned into percentages of the canvas because the CSS positions days with
         // left:%, not px.
-        var gapPercent = 62.0 / width * 100;
+        var gapPercent = HorizontalGapPx / (double)width * 100;
         // The leftmost and rightmost centres are kept half the widest column plus 2.5% from the
         // edges, so a centred card does not stick out of the area.
         var leftPoint = maxColumnWidthPercent / 2 + 2.5;
@@ -292,7 +292,7 @@ body{margin:0;font-family:Inter,-apple-system,BlinkMacSystemFont,"Segoe UI",sans
         int LaneShift(DayColumn day) => Enumerable.Range(0, day.Lane)
             .Sum(nearer => days.Where(x => x.Side == day.Side && x.Lane == nearer).Max(x => x.StackHeight) + LaneGapPx);
 
-        var stackHeight = Math.Max(
+        var topHeight = Math.Max(
             days.Where(day => day.Side == "top").Select(day => day.StackHeight + LaneShift(day)).DefaultIfEmpty(0).Max(),
             0);
         var bottomHeight = Math.Max(
@@ -300,23 +300,23 @@ body{margin:0;font-family:Inter,-apple-system,BlinkMacSystemFont,"Segoe UI",sans
             0);
         // The axis sits far enough down to fit the tallest top stack, including its lane shift,
         // plus the gap and 28px of headroom, and never above 118px.
-        var lineY = Math.Max(118, stackHeight + AxisGapPx + 28);
+        var lineY = Math.Max(118, topHeight + AxisGapPx + 28);
         // 92px is left below the lowest bottom stack for the day labels and some breathing space.
         var areaHeight = lineY + AxisGapPx + bottomHeight + 92;
 
         var items = new List<LayoutItem>();
         foreach (var day in days)
         {
-            var lane = LaneShift(day);
+            var laneShift = LaneShift(day);
             if (day.Side == "top")
             {
                 // Top stacks grow upward from the axis; a higher lane number moves the whole stack
                 // farther up, past the stacks of the nearer lanes.
-                day.StackTop = lineY - AxisGapPx - day.StackHeight - lane;
+                day.StackTop = lineY - AxisGapPx - day.StackHeight - laneShift;
             }
             else
             {
-                day.StackTop = lineY + AxisGapPx + lane;
+                day.StackTop = lineY + AxisGapPx + laneShift;
             }
 
             day.StackBottom = day.StackTop + day.StackHeight;
@@ -382,7 +382,7 @@ body{margin:0;font-family:Inter,-apple-system,BlinkMacSystemFont,"Segoe UI",sans
 
         var center = (total - 1) / 2.0;
         // Connectors of one day fan out 6px apart around the day centre; 3 strips give -6, 0, +6.
-        // They are held within ±18px, so from 8 strips on the outer ones share a position.
+        // They are held within ±18px, so from 9 strips on the outer ones share a position.
         return Math.Clamp((int)Math.Round((index - center) * 6), -18, 18);
     }
 
@@ -392,11 +392,11 @@ body{margin:0;font-family:Inter,-apple-system,BlinkMacSystemFont,"Segoe UI",sans
         var time = item.TimeLabel ?? "";
         // Text width is a guess with no font measuring: 6.5px per ASCII char, 7.4px for anything
         // wider, such as Cyrillic.
-        var characterWidth = title.Sum(ch => ch > 127 ? 7.4 : 6.5);
+        var titleWidth = title.Sum(ch => ch > 127 ? 7.4 : 6.5);
         var timeWidth = Math.Max(32, time.Length * 6.2);
         // The fixed parts follow the CSS grid: 21px icon, 18px info badge, and 48px for padding,
         // border and gaps.
-        var width = 21 + characterWidth + timeWidth + 18 + 48;
+        var width = 21 + titleWidth + timeWidth + 18 + 48;
         // Example: a 10-char ASCII title with time "12:30" gives 21+65+32+18+48 = 184px. Results
         // are held between 170 and 460px.
         return Math.Clamp((int)Math.Ceiling(width), 170, 460);
